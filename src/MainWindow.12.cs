@@ -14,6 +14,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using WF = System.Windows.Forms;
+using L = SyvaVel.Localizer;
 
 namespace SyvaVel {
 internal sealed partial class MainWindow : Window {

@@ -171,6 +171,7 @@ namespace SyvaVel
                 yield break;
             }
             yield return Pair("open", Desk.Has("dralavex-base") ? "Открыть Dralavex" : "Активировать Dralavex");
+            string Season = Preferences.EffectiveSeason;
             // On the home page the generic "put away the tool" wording is used. Elsewhere the
             // wording names the season's tool.
             yield return Pair("tool", ToolActive ? (Page == "home" ? "Убрать инструмент" : Season == "winter" ? "Убрать лопату" : Season == "summer" ? "Убрать косилку" : "Убрать метлу")
@@ -180,11 +181,11 @@ namespace SyvaVel
             if (Season != "spring")
                 yield return Pair("plow", Preferences.EffectiveSeason == "winter" ? (Swept ? "У края уже чисто" : "Уборщик") : Preferences.EffectiveSeason == "summer" ? "Газонокосилка" : "Дворник");
             yield return Pair("-", "");
-            // The pause label depends on the hook mode: 1 pauses or resumes, 0 puts effects to
+            // The pause label depends on the window mode: 1 pauses or resumes, 0 puts effects to
             // sleep, and without a desktop session the item only reports that effects aren't used.
-            yield return Pair("pause", desktopSession && Preferences.HookMode == 1
+            yield return Pair("pause", desktopSession && Preferences.WindowMode == 1
                 ? (Desk.quickPaused ? "Возобновить эффекты" : "Пауза эффектов")
-                : (desktopSession && Preferences.HookMode == 0 ? "Привести эффекты в спящий режим" : "Рабочий стол не использует эффекты"));
+                : (desktopSession && Preferences.WindowMode == 0 ? "Привести эффекты в спящий режим" : "Рабочий стол не использует эффекты"));
             yield return Pair("quit", "Выйти из Dralavex");
         }
 

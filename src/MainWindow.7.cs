@@ -31,22 +31,21 @@ namespace SyvaVel {
             // must have the same length.
             Array.Copy(Preferences.BuildupRates,state.BuildupRates,state.BuildupRates.Length);
             state.HiddenHeroes.UnionWith(Preferences.HiddenHeroes);
-            double material=29; bool vehicle=false;
+            var lessonActions=new LessonActions{Owner=this,selected=selected,state=state,material=29};
             var host=new Grid{Height=compactHeight?220:400,ClipToBounds=true};
-            Button addOwn=null,rollButton=null;Action draw=null;
+            Action draw=lessonActions.draw=lessonActions.RefreshLesson;
             var actions=new WrapPanel{VerticalAlignment=VerticalAlignment.Top,HorizontalAlignment=HorizontalAlignment.Left,Margin=new Thickness(12,12,12,0)};
-            // The callbacks capture material and vehicle by reference; the draw delegate is
-            // assigned below, before any callback can run.
-            lessonScene=new ScenePreview(lessonGame,RandomHero,ShovelAtPointer,()=>{material+=17;vehicle=false;draw();},()=>{vehicle=true;draw();},false);
+            // The lesson's material, vehicle and buttons live in lessonActions; a finished gesture
+            // redraws, and a sweep takes material away.
+            lessonScene=new ScenePreview(lessonGame,RandomHero,ShovelAtPointer,lessonActions.Redraw,lessonActions.ConsumeMaterial,false);
             if(outdoor)lessonScene.ShowSnowHints(lesson!="shovel",SnowmanChoices().Count!=0);
-            draw=()=>lessonScene.Draw(state,material,null,vehicle);
             host.Children.Add(lessonScene);host.Children.Add(actions);
             if(outdoor){
-                rollButton=AddAction(actions,"practice-roll","Скатать шар",()=>{lessonGame.Roll();draw();});
-                addOwn=AddAction(actions,"practice-stack","Положить шар сверху",()=>{lessonGame.AddOwn();draw();lessonScene.ShowSnowHints(false,SnowmanChoices().Count!=0);});
-            }else if(lesson=="bird")AddAction(actions,"practice-bird","Повторить полёт",()=>{lessonScene.BirdVisit();draw();});
+                lessonActions.rollButton=AddAction(actions,"practice-roll","Скатать шар",lessonActions.RollNext);
+                lessonActions.stackButton=AddAction(actions,"practice-stack","Положить шар сверху",()=>{lessonActions.DropPiece();lessonScene.ShowSnowHints(false,SnowmanChoices().Count!=0);});
+            }else if(lesson=="bird")AddAction(actions,"practice-bird","Повторить полёт",lessonActions.VisitBird);
             else if(lesson=="plow"||lesson=="grass"||lesson=="leaves")
-                AddAction(actions,"practice-cleaner",lesson=="grass"?"Пустить косилку":"Позвать уборщика",()=>{vehicle=true;draw();});
+                AddAction(actions,"practice-cleaner",lesson=="grass"?"Пустить косилку":"Позвать уборщика",lessonActions.StartPlow);
             // Reset clears the game and re-renders without leaving practice mode, unlike the back
             // button which passes true.
             AddAction(actions,"practice-reset","Начать заново",()=>{lessonGame.Clear();Render(false);});

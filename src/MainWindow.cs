@@ -29,20 +29,25 @@ StackPanel body;Grid homeSurface,noticeLayer;ScrollViewer scroll;TextBlock messa
 Border toast;ScenePreview scene;System.Windows.Forms.NotifyIcon tray;System.Drawing.Icon trayArtwork;TrayTypeface trayFont;
 readonly AudioSamples samples=new AudioSamples();
 readonly DispatcherTimer saveTimer=new DispatcherTimer(),noticeTimer=new DispatcherTimer(),truckTimer=new DispatcherTimer();
-static readonly string[] SeasonCan={null,"settings","settings","home"};
+static readonly string[] SeasonCan={"Зимой можно","Весной можно","Летом можно","Осенью можно"};
 static readonly string[][] SettingsSections={
-new[]{"weather","Погода","Текущая погода, карта и частица для создания снега."},
-new[]{"music","Музыка и специальные эффекты","Фоновый звук, дополнительный снег и сезонное оформление."},
-new[]{"startup","Запуск и обновления","Автозапуск, работа в фоне и проверка обновлений."},
-new[]{"window","Рабочий стол и комфорт","Размер, прозрачность, темы, масштаб и бережный режим."},
-new[]{"more","Дополнительно","Язык, открытие вместо проигрывателя и диагностика."}};
+new[]{"weather","Погода","settings-weather"},
+new[]{"windows","Окна и приложения","settings-windows"},
+new[]{"motion","Движение","settings-motion"},
+new[]{"buildup","Снег и дождь","settings-buildup"},
+new[]{"sound","Звук","settings-sound"},
+new[]{"app","Программа","settings-app"}};
 readonly Dictionary<string,FrameworkElement> sectionAnchors=new Dictionary<string,FrameworkElement>();
 readonly List<Tuple<string,Button,TextBlock,Border>> tocItems=new List<Tuple<string,Button,TextBlock,Border>>();
 string pendingSection,activeSection="weather";int lastIdleMinutes=5;
 static readonly string[][] Heroes;
 internal static readonly HeroSet[] HeroSets;
 internal static readonly HolidayInfo[] HolidayCatalog;
-internal static readonly PackInfo[] Packs;
+internal static readonly PackInfo[] Packs={
+new PackInfo{Key="winter-workshop",Title="Зимняя мастерская",SeasonLabel="Зима",Cast="почтальон, пекарь, художник и путешественник",Seasons=new[]{"winter"}},
+new PackInfo{Key="winter-birds",Title="Зимние птицы",SeasonLabel="Зима",Seasons=new[]{"winter"}},
+new PackInfo{Key="toy-garage",Title="Игрушечный гараж",SeasonLabel="Зима и осень",Seasons=new[]{"winter","autumn"}},
+new PackInfo{Key="woodland-neighbors",Title="Лесные соседи",SeasonLabel="Осень",Seasons=new[]{"autumn"}}};
 static readonly string[][] HeroFilters;
 Border heroPanel;
 TextBox activationInput;
@@ -54,8 +59,15 @@ bool starting;
 bool requestingPrograms;
 Window cityDialog;string cityQuery="";StackPanel cityMatches;string lastCities="";
 internal string LastDesktopCommand;
-static readonly string[][] Activities;
-static readonly string[] SeasonWhen;
+// Rows: id, season, image, title, source, action, detail; the first row is winter's.
+static readonly string[][] Activities={
+new[]{"snow","winter","icon-characters","Слепить снеговика","Инструмент: лопата","Зажмите левую кнопку и тяните по сугробу. Скатайте так два кома.","Зажмите левую кнопку на коме и положите его сверху на другой."},
+new[]{"plow","winter","icon-plow","Позвать уборщика","Меню у часов или «Сезоны»","Выберите «Позвать уборщика» в меню возле часов. У нижней кромки появится машина.","Потом уезжает на соседний монитор."},
+new[]{"bird","winter","bird","Встретить снегиря","Когда включён праздник","Включите праздник «Новый год и Рождество» на экране «Сезоны». Снегирь прилетит сам.","Проследите, где он сядет после полёта."},
+new[]{"petals","spring","icon-bloom","Собрать лепестки","Инструмент: метла","Возьмите метлу и проведите левой кнопкой по лепесткам у нижнего края.","На расчищенном месте снова появятся лепестки."},
+new[]{"grass","summer","icon-sunshine","Подстричь траву","Инструмент: косилка","Возьмите косилку и проведите по выросшей траве. Можно пустить газонокосилку.","Через время трава снова подрастёт."},
+new[]{"leaves","autumn","icon-leaf","Смести листья","Инструмент: метла","Возьмите метлу и проведите вдоль слоя листьев. Уборщик соберёт большую кучу.","Листопад снова наполнит край."}};
+static readonly string[] SeasonWhen={"Зимой","Весной","Летом","Осенью"};
 string lesson="snow";bool practicing;ScenePreview lessonScene;readonly SnowPlay lessonGame=new SnowPlay();DispatcherTimer practiceTimer;
 static ControlTemplate rowTemplate;
 bool rulesRequested,servicesExpanded;string applicationQuery="";StackPanel applicationRows;
@@ -68,8 +80,12 @@ string draftEmail="",draftSubject="",draftMessage="";int draftKind;bool draftCon
 bool supportSending;
 string shelfDetail;
 bool checkOnReturn;
-static readonly Dictionary<string,string[]> shelfNames;
-static readonly Dictionary<string,BitmapSource> covers,portraits,sheets;
+static readonly Dictionary<string,string[]> shelfNames=new Dictionary<string,string[]>{
+{"base",new[]{"Базовая","Base"}},{"new-year",new[]{"Новый год и Рождество","New Year and Christmas"}},
+{"winter-workshop",new[]{"Зимняя мастерская","Winter Workshop"}},{"winter-birds",new[]{"Зимние птицы","Winter Birds"}},
+{"toy-garage",new[]{"Игрушечный гараж","Toy Garage"}},{"woodland-neighbors",new[]{"Лесные соседи","Woodland Neighbors"}},
+{"red",new[]{"В красной шапке","Red hat"}},{"green",new[]{"С лопатой","With a shovel"}},{"blue",new[]{"Со снежком","With a snowball"}},{"bullfinch",new[]{"Снегирь","Bullfinch"}}};
+static readonly Dictionary<string,BitmapSource> covers=new Dictionary<string,BitmapSource>(),portraits=new Dictionary<string,BitmapSource>(),sheets=new Dictionary<string,BitmapSource>();
 static DispatcherTimer previewTimer;static Action stopPreview;
 string deferredNotice="";
 Window arrangeBar;readonly Dictionary<string,Window> placedWindows=new Dictionary<string,Window>();

@@ -150,7 +150,7 @@ namespace SyvaVel
             return block;
         }
 
-        public static TextBlock Line(string value, double size, string color, FontWeight weight)
+        public static TextBlock Line(string value, double size, string color, FontWeight weight = default(FontWeight))
         {
             return RawLine(Localizer.Translate(value), size, color, weight);
         }
@@ -538,8 +538,8 @@ namespace SyvaVel
                 // count makes each call try them in a different order.
                 double x = .09 + 0.055 * ((tries * 5 + Items.Count * 3) % 16);
                 // Skips spots within one step of an existing piece, so rolled pieces never
-                // overlap.
-                if (!Items.Exists(delegate(Piece p){ return Math.Abs(p.X - x) < .055; }))
+                // overlap; the margin keeps a neighbouring spot, one step away, from rounding into it.
+                if (!Items.Exists(delegate(Piece p){ return Math.Abs(p.X - x) < .055 - 1e-9; }))
                 {
                     // Asks for up to 15 but accepts 12 or more. A shortfall is put back around the
                     // same spot, so a failed try leaves the snow total unchanged.
