@@ -130,7 +130,7 @@ namespace SyvaVel
                 TrayMenu.Items.RemoveAt(0);
                 stale.Dispose();
             }
-            foreach (KeyValuePair<string, string> entry in TrayCommands())
+            foreach (KeyValuePair<string, string> entry in new MenuEntries(-2) { Owner = this })
             {
                 // "-" marks a separator, so its label is ignored.
                 if (entry.Key == "-")
