@@ -88,7 +88,7 @@ internal sealed partial class MainWindow : Window {
     options.Add(ShelfMember(set,key,key,picked==key,()=>{if(picked!=key)ShelfAction("group",set.id,g.id,key);},null,wide?150:132,key=="random"?g.members:null,wide));
     // When an owner picked a specific member, the other options are dimmed to 65% opacity. They
     // are not dimmed under "random" or "off".
-    if(set.owned&&picked!="random"&&picked!=key)options[options.Count-1].Opacity=.65;
+    if(set.owned&&picked!="random"&&picked!="off"&&picked!=key)options[options.Count-1].Opacity=.65;
    }
    bool brew=g.interaction=="brew";
    string title=brew?Localizer.Choose("Цвет зелья","Potion color"):ShelfName(g.id,g.title);
