@@ -16,8 +16,6 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using MessageBox = System.Windows.MessageBox;
-using SLR = System.Linq.Enumerable;
-using SC = System.Threading.Timeout;
 namespace SyvaVel {
   sealed partial class MainWindow : Window {
     /// <summary>

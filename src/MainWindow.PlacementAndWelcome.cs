@@ -14,7 +14,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using WF = System.Windows.Forms;
-using L = SyvaVel.Localizer;
 
 namespace SyvaVel {
 internal sealed partial class MainWindow : Window {
@@ -35,7 +34,7 @@ internal sealed partial class MainWindow : Window {
             // chosen ahead of time.
             pic.Opacity = item.visible ? 1 : 0.45;
             hit.Children.Add(pic);
-            hit.ToolTip = item.visible ? L.Choose("Перетащите по рабочему столу", "Drag across the desktop") : L.Choose("Сейчас предмет скрыт. Место для него можно выбрать заранее.", "This object is hidden. You can choose its position now.");
+            hit.ToolTip = item.visible ? Localizer.Choose("Перетащите по рабочему столу", "Drag across the desktop") : Localizer.Choose("Сейчас предмет скрыт. Место для него можно выбрать заранее.", "This object is hidden. You can choose its position now.");
             hit.LostMouseCapture += RetryArrangement;
             w.SizeToContent = SizeToContent.Manual;
             w.Width = height * aspect;
@@ -122,7 +121,7 @@ internal sealed partial class MainWindow : Window {
             };
             ContextMenu menu = UiBuilder.Flyout();
             menu.Placement = PlacementMode.MousePoint;
-            MenuItem removeItem = new MenuItem { Header = L.Choose("Убрать", "Remove") };
+            MenuItem removeItem = new MenuItem { Header = Localizer.Choose("Убрать", "Remove") };
             removeItem.Click += (sender, e) => remove();
             menu.Items.Add(removeItem);
             hit.ContextMenu = menu;
@@ -250,58 +249,58 @@ internal sealed partial class MainWindow : Window {
             string message;
             // Effects being off or paused takes priority over every lesson step.
             if (Desk.mode == "off" || Desk.quickPaused) {
-                actionText = L.Choose("Включить эффекты", "Turn on effects");
+                actionText = Localizer.Choose("Включить эффекты", "Turn on effects");
                 action = () => Send("start");
-                message = L.Choose("Чтобы продолжить знакомство, включите эффекты на рабочем столе.", "Turn on desktop effects to continue.");
+                message = Localizer.Choose("Чтобы продолжить знакомство, включите эффекты на рабочем столе.", "Turn on desktop effects to continue.");
             } else if (step == "collection") {
                 if (Page != "library") {
                     target = "nav-library";
-                    message = L.Choose("Откройте «Герои и коллекции».", "Open Heroes and collections.");
+                    message = Localizer.Choose("Откройте «Герои и коллекции».", "Open Heroes and collections.");
                 } else if (shelfDetail != "base") {
                     target = shelfDetail == null ? "pack-base" : "catalog-back";
-                    message = L.Choose("Откройте обложку «Базовая».", "Open the Base collection cover.");
+                    message = Localizer.Choose("Откройте обложку «Базовая».", "Open the Base collection cover.");
                 } else {
                     target = "set-enabled";
                     ShelfSet basic = (Desk.shelf ?? new ShelfSet[0]).FirstOrDefault(s => s.id == "base");
                     if (basic == null || !basic.enabled) {
-                        message = L.Choose("Включите «Базовую», чтобы позвать первого снеговика.", "Turn on Base to invite your first snowman.");
+                        message = Localizer.Choose("Включите «Базовую», чтобы позвать первого снеговика.", "Turn on Base to invite your first snowman.");
                     } else if (!Desk.heroesOn) {
                         target = "enable-guests";
-                        message = L.Choose("Включите показ героев, чтобы встретить снеговика.", "Turn characters on to meet the snowman.");
+                        message = Localizer.Choose("Включите показ героев, чтобы встретить снеговика.", "Turn characters on to meet the snowman.");
                     } else if (new[] { "red", "green", "blue" }.All(k => (basic.hidden ?? new string[0]).Contains(k))) {
                         if (Preferences.EffectiveSeason != "winter") {
                             target = "";
-                            actionText = L.Choose("Выбрать зиму", "Choose winter");
+                            actionText = Localizer.Choose("Выбрать зиму", "Choose winter");
                             action = () => SelectSeason("winter");
-                            message = L.Choose("Снеговики этой коллекции сейчас ждут зимы.", "The collection’s snowmen are waiting for winter.");
+                            message = Localizer.Choose("Снеговики этой коллекции сейчас ждут зимы.", "The collection’s snowmen are waiting for winter.");
                         } else {
                             target = "member-red";
-                            message = L.Choose("Включите одного из снеговиков.", "Enable one of the snowmen.");
+                            message = Localizer.Choose("Включите одного из снеговиков.", "Enable one of the snowmen.");
                         }
                     } else {
-                        message = L.Choose("Базовая коллекция включена.", "The Base collection is on.");
-                        actionText = L.Choose("Дальше", "Continue");
+                        message = Localizer.Choose("Базовая коллекция включена.", "The Base collection is on.");
+                        actionText = Localizer.Choose("Дальше", "Continue");
                         action = () => WelcomeAction("next");
                     }
                 }
             } else if (Desk.sculpt && Desk.snowLesson) {
-                message = L.Choose("Тяните по сугробу левой кнопкой. Отпустите, когда ком готов. Скатайте ещё один и перетащите его на первый.", "Left-drag along the snowdrift. Release when the ball is ready. Roll another and drag it on top of the first.");
+                message = Localizer.Choose("Тяните по сугробу левой кнопкой. Отпустите, когда ком готов. Скатайте ещё один и перетащите его на первый.", "Left-drag along the snowdrift. Release when the ball is ready. Roll another and drag it on top of the first.");
             } else if (Page != "home") {
                 target = "nav-home";
-                message = L.Choose("Откройте «Сезоны», чтобы попробовать лопату.", "Open Seasons to try the shovel.");
+                message = Localizer.Choose("Откройте «Сезоны», чтобы попробовать лопату.", "Open Seasons to try the shovel.");
             } else if (Preferences.EffectiveSeason != "winter") {
-                actionText = L.Choose("Выбрать зиму", "Choose winter");
+                actionText = Localizer.Choose("Выбрать зиму", "Choose winter");
                 action = () => SelectSeason("winter");
-                message = L.Choose("Для занятия со снегом нужна зима.", "Choose winter to try the snow tools.");
+                message = Localizer.Choose("Для занятия со снегом нужна зима.", "Choose winter to try the snow tools.");
             } else if (step == "shovel") {
                 target = "home-tool";
-                message = L.Choose("Нажмите «Взять лопату» и подведите её к сугробу над панелью задач.", "Take the shovel and move it to the snow above the taskbar.");
+                message = Localizer.Choose("Нажмите «Взять лопату» и подведите её к сугробу над панелью задач.", "Take the shovel and move it to the snow above the taskbar.");
             } else {
                 target = "home-snowball";
-                message = L.Choose("Нажмите «Слепить снеговика», чтобы скатать два шара.", "Choose Make a snowman to start rolling two snowballs.");
+                message = Localizer.Choose("Нажмите «Слепить снеговика», чтобы скатать два шара.", "Choose Make a snowman to start rolling two snowballs.");
             }
             DockPanel strip = new DockPanel { LastChildFill = true, Margin = new Thickness(slim ? 14 : 24, 5, slim ? 14 : 24, 5) };
-            Button skip = UiBuilder.Link("welcome-skip", string.IsNullOrEmpty(step) ? L.Choose("Закончить урок", "End lesson") : L.Choose("Пропустить", "Skip"), () => WelcomeAction("skip"), 15, null);
+            Button skip = UiBuilder.Link("welcome-skip", string.IsNullOrEmpty(step) ? Localizer.Choose("Закончить урок", "End lesson") : Localizer.Choose("Пропустить", "Skip"), () => WelcomeAction("skip"), 15, null);
             skip.Margin = new Thickness(10, 0, 0, 0);
             DockPanel.SetDock(skip, Dock.Right);
             strip.Children.Add(skip);

@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 namespace SyvaVel {
-  // ---- Window: a settings-app shell with the effects live behind it -----
   sealed partial class MainWindow : Window {
     FrameworkElement SeasonStatus() {
       var bar = UiBuilder.Tag(UiBuilder.Columns(UiBuilder.Star(1), UiBuilder.Px(16), GridLength.Auto),

@@ -92,8 +92,6 @@ namespace SyvaVel
             return head;
         }
 
-        // MARK: Tray menu
-
         private void MakeTray()
         {
             trayArtwork = ArtCatalog.Icon();
@@ -462,8 +460,6 @@ namespace SyvaVel
         {
             return LessonFor(command, Preferences.EffectiveSeason);
         }
-
-        // MARK: Settings sections
 
         internal string ModeStatus { get { return Localizer.Translate(Preferences.Automatic ? "По погоде города" : "Вручную"); } }
         internal string HolidayStatus

@@ -7,8 +7,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
-using SL = System.Linq.Enumerable;
-using SC = System.Threading.Timeout;
 namespace SyvaVel {
   static class TypeScale {
     /// <summary>
