@@ -97,7 +97,7 @@ namespace SyvaVel
                 try { return CheckInstall(args[1]); } catch (Exception) { return 1; }
             }
             bool selfStarted = Array.Exists(args, arg => string.Equals(arg, "--autostart", StringComparison.OrdinalIgnoreCase));
-            string instance = "Local\\Dralavex.DesktopStudio.1.1.2.2", installedState = null, desktopState = null;
+            string instance = "Local\\Dralavex.DesktopStudio.1.1.2.2", earlierFolder = null, profileFolder = null;
             var info = new DirectoryInfo(Path.GetDirectoryName(typeof(Entry).Assembly.Location));
             // Only a folder named like a version slot directly under "versions" counts as an
             // installed copy. Any other location uses the per-user folders below.
@@ -109,9 +109,9 @@ namespace SyvaVel
                 // Refuses to start unless this slot is the active one and its version matches the
                 // one in installation.json.
                 if ((string)meta["active"] != info.Name || (string)meta["version"] != Version) return 2;
-                desktopState = Path.GetFullPath((string)meta["profile"]);
-                string exact = Option(args, "--profile");
-                if (exact != null && !string.Equals(Path.GetFullPath(exact), desktopState, StringComparison.OrdinalIgnoreCase)) return 2;
+                profileFolder = Path.GetFullPath((string)meta["profile"]);
+                string requestedProfile = Option(args, "--profile");
+                if (requestedProfile != null && !string.Equals(Path.GetFullPath(requestedProfile), profileFolder, StringComparison.OrdinalIgnoreCase)) return 2;
                 string profileLine = Array.Find(File.ReadAllLines(Path.Combine(install.FullName, "active.ini")), line => line.StartsWith("profileWindow=Dralavex.Profile.", StringComparison.Ordinal));
                 if (profileLine == null || !Regex.IsMatch(profileLine, @"^profileWindow=Dralavex\.Profile\.[0-9a-f]{20}$")) return 2;
                 // The mutex and event names take the 20 hex digits from active.ini, so each
@@ -125,11 +125,11 @@ namespace SyvaVel
             else
             {
                 string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SyvaVel");
-                installedState = Path.Combine(root, "DesktopStudio");
+                earlierFolder = Path.Combine(root, "DesktopStudio");
                 // Falls back to the versioned Interface folder when DesktopStudio has no
                 // preferences.xml.
-                if (!File.Exists(Path.Combine(installedState, "preferences.xml"))) installedState = Path.Combine(root, "Interface" + "-1.1.2");
-                desktopState = Path.Combine(root, "DesktopStudio-r2");
+                if (!File.Exists(Path.Combine(earlierFolder, "preferences.xml"))) earlierFolder = Path.Combine(root, "Interface-1.1.2");
+                profileFolder = Path.Combine(root, "DesktopStudio-r2");
             }
             string desktopAction = Option(args, "--desktop-action");
             bool updatesOpen = Array.IndexOf(args, "--updates") >= 0;
@@ -151,7 +151,7 @@ namespace SyvaVel
                 try
                 {
                     LoadStyles(app);
-                    var profile = new Profile(desktopState, installedState);
+                    var profile = new Profile(profileFolder, earlierFolder);
                     var window = new MainWindow(profile, true);
                     app.MainWindow = window;
                     // Wait callbacks run on pool threads, so work is posted to the dispatcher.

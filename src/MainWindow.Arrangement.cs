@@ -134,15 +134,15 @@ namespace SyvaVel {
         }
 
         static Window OverlayForArrange(string name, bool transparent) {
-            var o = new ArrangementWindow();
-            o.window = new Window { Title = name, WindowStyle = WindowStyle.None,
+            var overlay = new ArrangementWindow();
+            overlay.window = new Window { Title = name, WindowStyle = WindowStyle.None,
                 ResizeMode = ResizeMode.NoResize, AllowsTransparency = true,
                 Background = transparent ? Brushes.Transparent : UiBuilder.Brush("Base"),
                 ShowInTaskbar = false, Topmost = true, ShowActivated = false,
                 SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.Manual };
             // Attachment waits for SourceInitialized, when the window handle exists.
-            o.window.SourceInitialized += o.AttachArrangement;
-            return o.window;
+            overlay.window.SourceInitialized += overlay.AttachArrangement;
+            return overlay.window;
         }
 
         void BeginArrangement() {
@@ -169,21 +169,21 @@ namespace SyvaVel {
                 // They must never count as a game, or clicking an object would end the session.
                 if (h == IntPtr.Zero || arrangeBar == null || h == new WindowInteropHelper(arrangeBar).Handle
                         || placedWindows.Values.Any(w => new WindowInteropHelper(w).Handle == h)) return;
-                StringBuilder cls = new StringBuilder(128); GetClassName(h, cls, cls.Capacity);
+                StringBuilder className = new StringBuilder(128); GetClassName(h, className, className.Capacity);
                 // The desktop and taskbar windows cover the screen or sit at its edge. They are
                 // skipped so clicking the desktop or taskbar does not end arranging.
-                if (new[]{"Progman","WorkerW","Shell_TrayWnd","Shell_SecondaryTrayWnd"}.Contains(cls.ToString())) return;
+                if (new[]{"Progman","WorkerW","Shell_TrayWnd","Shell_SecondaryTrayWnd"}.Contains(className.ToString())) return;
                 // A maximized window that still has a caption (WS_CAPTION, 0x00C00000 in the
                 // GWL_STYLE word) is an ordinary maximized app, not a fullscreen game, so it does
                 // not end arranging.
                 if (IsZoomed(h) && (GetWindowStyle(h, -16) & 0x00C00000) == 0x00C00000) return;
                 NativeArea rect;
                 if (!GetWindowRect(h, out rect)) return;
-                System.Drawing.Rectangle b = Screen.FromHandle(h).Bounds;
+                System.Drawing.Rectangle screen = Screen.FromHandle(h).Bounds;
                 // A foreground window covering the whole monitor it is on is taken to be a
                 // fullscreen game. Arranging ends with foreground false so the main window is
                 // shown without being activated and the game keeps focus.
-                if (rect.left <= b.Left && rect.top <= b.Top && rect.right >= b.Right && rect.bottom >= b.Bottom)
+                if (rect.left <= screen.Left && rect.top <= screen.Top && rect.right >= screen.Right && rect.bottom >= screen.Bottom)
                     FinishArrangement(false);
             };
             gameCheck.Start();
@@ -278,30 +278,30 @@ namespace SyvaVel {
                     shelf.Children.Add(UiBuilder.Box(tile, 12, true, "Surface"));
                     ShelfPlace[] places = item.places ?? new ShelfPlace[0];
                     for (int place = 0; place < places.Length; place++) {
-                        ShelfPlace shown2 = places[place];
-                        ShelfMonitor monitor = monitors.FirstOrDefault(m => m.id == shown2.monitor)
+                        ShelfPlace spot = places[place];
+                        ShelfMonitor monitor = monitors.FirstOrDefault(m => m.id == spot.monitor)
                             ?? monitors.FirstOrDefault(m => m.primary) ?? monitors.FirstOrDefault();
                         // A place whose monitor is gone falls back to the primary monitor, then to
                         // the first one. With no monitors at all it is skipped.
                         if (monitor == null) continue;
-                        string img = item.asset;
-                        if (!string.IsNullOrEmpty(shown2.member) && set.pictures != null && set.pictures.ContainsKey(shown2.member)) {
+                        string asset = item.asset;
+                        if (!string.IsNullOrEmpty(spot.member) && set.pictures != null && set.pictures.ContainsKey(spot.member)) {
                             // The picture stored with the place is used only when the item has no
                             // saved choice or the choice is "random". A fixed choice keeps the
                             // item's own asset.
-                            string chose; if (set.choices == null || !set.choices.TryGetValue(item.id, out chose) || chose == "random") img = shown2.member;
+                            string choice; if (set.choices == null || !set.choices.TryGetValue(item.id, out choice) || choice == "random") asset = spot.member;
                         }
                         // The key holds everything a placed window shows: position, monitor
                         // bounds, image, height, visibility and name. A changed value yields a new
                         // key, so a new window is built and the old one is closed below. An
                         // unchanged key keeps the existing window.
-                        string item2 = string.Join("|", set.id, item.id, place, monitor.id, monitor.left, monitor.top,
-                            monitor.right, monitor.bottom, Convert.ToString(shown2.x, CultureInfo.InvariantCulture),
-                            Convert.ToString(shown2.y, CultureInfo.InvariantCulture), img,
+                        string windowKey = string.Join("|", set.id, item.id, place, monitor.id, monitor.left, monitor.top,
+                            monitor.right, monitor.bottom, Convert.ToString(spot.x, CultureInfo.InvariantCulture),
+                            Convert.ToString(spot.y, CultureInfo.InvariantCulture), asset,
                             item.height, item.visible, MemberName(set, item.id));
-                        keep.Add(item2);
-                        if (!placedWindows.ContainsKey(item2))
-                            placedWindows.Add(item2, PlaceWindow(set, item, place, shown2, monitor, img));
+                        keep.Add(windowKey);
+                        if (!placedWindows.ContainsKey(windowKey))
+                            placedWindows.Add(windowKey, PlaceWindow(set, item, place, spot, monitor, asset));
                     }
                 }
             }

@@ -123,23 +123,23 @@ namespace SyvaVel
             string oldKey = StateKey(Desk);
             string oldSeason = Preferences.EffectiveSeason;
             string oldMessage = Desk.message;
-            bool oldWelcome = Desk.welcomeStep != state.welcomeStep || Desk.snowLesson != state.snowLesson;
-            bool oldCatalog = Desk.activeHoliday != state.activeHoliday || Desk.holidayMode != state.holidayMode || Desk.holidaySeason != state.holidaySeason;
-            bool oldExtras = CatalogKey(Desk) != CatalogKey(state);
+            bool welcomeChanged = Desk.welcomeStep != state.welcomeStep || Desk.snowLesson != state.snowLesson;
+            bool holidayChanged = Desk.activeHoliday != state.activeHoliday || Desk.holidayMode != state.holidayMode || Desk.holidaySeason != state.holidaySeason;
+            bool catalogChanged = CatalogKey(Desk) != CatalogKey(state);
             // Counts sound toggles since the last state; only an odd difference flips Sound. For
             // example, going from 3 to 6 is three presses, so Sound flips, while 3 to 5 leaves it
             // unchanged. A count that went down is ignored.
             bool pressedSoundShortcut = state.soundToggleCount > Desk.soundToggleCount && (state.soundToggleCount - Desk.soundToggleCount) % 2 == 1;
             bool scanningApplications = Page == "settings" && !SameApplications(Desk, state);
-            bool oldSnowHints = Page == "settings" && Desk.snowHints != state.snowHints;
-            bool oldLicense = Page == "license" && (Desk.device_limit != state.device_limit || Desk.devices_used != state.devices_used || Desk.license_details_as_of != state.license_details_as_of
+            bool snowHintsChanged = Page == "settings" && Desk.snowHints != state.snowHints;
+            bool licenseChanged = Page == "license" && (Desk.device_limit != state.device_limit || Desk.devices_used != state.devices_used || Desk.license_details_as_of != state.license_details_as_of
                 || Desk.account_email_masked != state.account_email_masked || Desk.direct_gift != state.direct_gift || Desk.accountUrl != state.accountUrl);
             // The activation box is cleared only on a change into the activated or base-owned
             // state. A repeated activated state keeps whatever the user is typing.
             if (activationInput != null && ((state.storeStatus == "activated" && Desk.storeStatus != "activated") || (state.Has("dralavex-base") && !Desk.Has("dralavex-base")))) activationInput.Clear();
             // Desk must be replaced before the code below reads Desk or DesktopEnabled.
             Desk = state; engineReady = true; starting = false;
-            if (oldSnowHints) {
+            if (snowHintsChanged) {
                 var hintsButton = Find(Shell, "snow-tool-hints") as ToggleButton;
                 if (hintsButton != null) { hintsButton.IsEnabled = state.snowHints != null; hintsButton.IsChecked = state.snowHints == true; }
             }
@@ -171,9 +171,9 @@ namespace SyvaVel
             // page is open, only changes to the catalog, welcome or season re-render it, so
             // scrolling and input there are kept. Otherwise the application rows and the desktop
             // button are updated in place.
-            if (first || oldKey != StateKey(state) || oldWelcome || oldExtras || oldSeason != Preferences.EffectiveSeason || oldLicense || (pressedSoundShortcut && Page == "settings")) { if (Page != "library" || first || oldWelcome || oldExtras || oldCatalog || oldSeason != Preferences.EffectiveSeason) Render(false); BuildTrayMenu(); }
+            if (first || oldKey != StateKey(state) || welcomeChanged || catalogChanged || oldSeason != Preferences.EffectiveSeason || licenseChanged || (pressedSoundShortcut && Page == "settings")) { if (Page != "library" || first || welcomeChanged || catalogChanged || holidayChanged || oldSeason != Preferences.EffectiveSeason) Render(false); BuildTrayMenu(); }
             else { if (scanningApplications) RefreshApplicationRows(); UpdateDesktopControl(); }
-            if (arrangeBar != null) UpdateArrangement(oldExtras);
+            if (arrangeBar != null) UpdateArrangement(catalogChanged);
             if (!string.IsNullOrEmpty(state.message) && state.message != oldMessage) Notice(state.message);
         }
         /// <summary>
@@ -198,9 +198,9 @@ namespace SyvaVel
             }
             if (before == null || now == null || before.Count != now.Count) return false;
             foreach (var pair in before) {
-                DesktopProgramInfo name;
-                if (!now.TryGetValue(pair.Key, out name)) return false;
-                var left = pair.Value; var right = name;
+                DesktopProgramInfo right;
+                if (!now.TryGetValue(pair.Key, out right)) return false;
+                var left = pair.Value;
                 // Only the name, executable, icon and overlay decide whether a row changed.
                 if (!ReferenceEquals(left, right) && (left == null || right == null || left.name != right.name || left.executable != right.executable || left.iconPath != right.iconPath || left.serviceOverlay != right.serviceOverlay)) return false;
             }

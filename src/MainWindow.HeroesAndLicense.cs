@@ -65,12 +65,12 @@ sealed partial class MainWindow : Window{
         var title=new StackPanel{Orientation=Orientation.Horizontal};
         title.Children.Add(UiBuilder.Line(pack.Title,18,"Ink",FontWeights.SemiBold));if(owned){var tag=UiBuilder.Pill(Desk.full?"В подарке":"Куплено",true);tag.Margin=new Thickness(10,0,0,0);title.Children.Add(tag);}text.Children.Add(title);
         // The cast line is added only for owned packs that have a cast.
-        var caption=UiBuilder.Line(Localizer.Translate(pack.SeasonLabel)+(pack.Cast!=null&&owned!=false?" · "+Localizer.Translate(pack.Cast):""),13,"Muted",FontWeights.Normal);caption.Margin=new Thickness(0,4,0,0);text.Children.Add(caption);
+        var caption=UiBuilder.Line(Localizer.Translate(pack.SeasonLabel)+(pack.Cast!=null&&owned?" · "+Localizer.Translate(pack.Cast):""),13,"Muted",FontWeights.Normal);caption.Margin=new Thickness(0,4,0,0);text.Children.Add(caption);
         UiBuilder.Put(grid,text,1);
         // Owned packs get a download button only while not installed; an installed owned pack has
         // no button in column 3.
         if(owned){if(!Desk.Installed(pack.Key))UiBuilder.Put(grid,UiBuilder.Button("pack-download","Скачать",()=>{if(bridge!=null)bridge.Send(new BridgeCommand<string,string>("download",pack.Key));Notice("Проверяем коллекцию для загрузки.");},Localizer.Translate("Скачать «")+Localizer.Translate(pack.Title)+Localizer.Choose("»","”")),3);}
-        else{var market=Desk.Price(pack.Key);if(market!=null){var pricetag=UiBuilder.Line(market,15,"Ink",FontWeights.SemiBold);pricetag.Margin=new Thickness(0,0,16,0);UiBuilder.Put(grid,pricetag,2);}UiBuilder.Put(grid,UiBuilder.Button("pack-buy-"+pack.Key,"Подробнее ↗",()=>OpenWeb("#collection-"+pack.Key),Localizer.Choose("«","“")+Localizer.Translate(pack.Title)+Localizer.Translate("» — подробнее на сайте")),3);}
+        else{var price=Desk.Price(pack.Key);if(price!=null){var priceTag=UiBuilder.Line(price,15,"Ink",FontWeights.SemiBold);priceTag.Margin=new Thickness(0,0,16,0);UiBuilder.Put(grid,priceTag,2);}UiBuilder.Put(grid,UiBuilder.Button("pack-buy-"+pack.Key,"Подробнее ↗",()=>OpenWeb("#collection-"+pack.Key),Localizer.Choose("«","“")+Localizer.Translate(pack.Title)+Localizer.Translate("» — подробнее на сайте")),3);}
         var border=UiBuilder.Box(grid,14,true,"Surface");border.Height=96;border.Padding=new Thickness(8,8,16,8);AutomationProperties.SetAutomationId(border,"pack-"+pack.Key);return border;
     }
 
@@ -107,7 +107,7 @@ sealed partial class MainWindow : Window{
         // The action button is inserted first so the DockPanel docks it to the bottom before the
         // top-docked children take their space.
         action.Height=40;action.Margin=new Thickness(0,16,0,0);DockPanel.SetDock(action,Dock.Bottom);panel.Children.Insert(0,action);
-        var box=UiBuilder.Tag<Border>(UiBuilder.Box(panel,14,true,"Surface"),"hero-detail","Подробности о герое");box.Padding=new Thickness(20);box.Height=525;box.VerticalAlignment=VerticalAlignment.Top;return box;
+        var box=UiBuilder.Tag(UiBuilder.Box(panel,14,true,"Surface"),"hero-detail","Подробности о герое");box.Padding=new Thickness(20);box.Height=525;box.VerticalAlignment=VerticalAlignment.Top;return box;
     }
 
     /// <summary>
@@ -171,8 +171,8 @@ sealed partial class MainWindow : Window{
             // second of year 9999, the largest value DateTimeOffset.FromUnixTimeSeconds accepts,
             // so anything outside the range is skipped instead of throwing.
             if(Desk.license_details_as_of!=null&&Desk.license_details_as_of.Value>=0&&Desk.license_details_as_of.Value<=253402300799){
-                var checked_at=DateTimeOffset.FromUnixTimeSeconds(Desk.license_details_as_of.Value).LocalDateTime;
-                facts.Add(Fact("license-checked",Localizer.Choose("Сведения на","Last checked"),checked_at.ToString("d",new CultureInfo(Localizer.English?"en-US":"ru-RU"))));
+                var checkedAt=DateTimeOffset.FromUnixTimeSeconds(Desk.license_details_as_of.Value).LocalDateTime;
+                facts.Add(Fact("license-checked",Localizer.Choose("Сведения на","Last checked"),checkedAt.ToString("d",new CultureInfo(Localizer.English?"en-US":"ru-RU"))));
             }
             // The seat count appears only when both numbers are known; otherwise a hint asks the
             // user to connect.
@@ -181,9 +181,9 @@ sealed partial class MainWindow : Window{
             // The masked account email is hidden for direct gifts, since there is no store account
             // to show.
             if(!Desk.direct_gift&&!String.IsNullOrWhiteSpace(Desk.account_email_masked))facts.Add(Fact("license-email",Localizer.Choose("Аккаунт на сайте","Account"),Desk.account_email_masked));
-            var facts_grid=UiBuilder.Cells(facts.Count,24,0,facts);
-            var facts_border=new Border{Child=facts_grid,BorderBrush=UiBuilder.Brush("Line"),BorderThickness=new Thickness(0,1,0,0),Padding=new Thickness(0,18,0,0),Margin=new Thickness(0,0,0,6)};
-            DockPanel.SetDock(facts_border,Dock.Bottom);details.Children.Add(facts_border);
+            var factsGrid=UiBuilder.Cells(facts.Count,24,0,facts);
+            var factsBorder=new Border{Child=factsGrid,BorderBrush=UiBuilder.Brush("Line"),BorderThickness=new Thickness(0,1,0,0),Padding=new Thickness(0,18,0,0),Margin=new Thickness(0,0,0,6)};
+            DockPanel.SetDock(factsBorder,Dock.Bottom);details.Children.Add(factsBorder);
         }
         // The fixed heights keep the cards aligned: 214 leaves room for the facts row, while 124
         // fits the header alone.
@@ -208,21 +208,21 @@ sealed partial class MainWindow : Window{
         // The first owned pack stands for the whole shelf; the title then adds the count of the
         // others, so three packs read as the first title " and 2 more".
         UiBuilder.Put(shelf,mine.Count>0?(UIElement)UiBuilder.Cover("collection-"+mine[0].Key,96,60,8):UiBuilder.Image("icon-catalog",60,60),0);
-        var shelf_text=new StackPanel{VerticalAlignment=VerticalAlignment.Center,Margin=new Thickness(14,0,8,0)};
-        shelf_text.Children.Add(UiBuilder.Line(mine.Count>0?"Ваши коллекции":"Коллекции",13,"Muted",FontWeights.Normal));
+        var shelfText=new StackPanel{VerticalAlignment=VerticalAlignment.Center,Margin=new Thickness(14,0,8,0)};
+        shelfText.Children.Add(UiBuilder.Line(mine.Count>0?"Ваши коллекции":"Коллекции",13,"Muted",FontWeights.Normal));
         var shelfTitle=new StackPanel{Orientation=Orientation.Horizontal,Margin=new Thickness(0,2,0,0)};
         shelfTitle.Children.Add(UiBuilder.Line(mine.Count==0?"Пока нет покупок":mine.Count==1?mine[0].Title:Localizer.Translate(mine[0].Title)+Localizer.Choose(" и ещё "," + ")+(mine.Count-1),15,"Ink",FontWeights.SemiBold));
         if(mine.Count>0){var tag=UiBuilder.Pill(Desk.full?"В подарке":"Куплено",true);tag.Margin=new Thickness(8,0,0,0);shelfTitle.Children.Add(tag);}
-        shelf_text.Children.Add(shelfTitle);UiBuilder.Put(shelf,shelf_text,1);
+        shelfText.Children.Add(shelfTitle);UiBuilder.Put(shelf,shelfText,1);
         // The gallery opens on the owned tab only when there is something owned.
         UiBuilder.Put(shelf,UiBuilder.Link("license-library",mine.Count>0?"Открыть":"Посмотреть",()=>{GalleryTab=mine.Count>0?"mine":"all";Navigate("library");}),2);
         var shelfPanel=UiBuilder.Box(shelf,14,true,"Surface");shelfPanel.Padding=new Thickness(12,0,16,0);UiBuilder.Put(support,shelfPanel,0);
         var help=UiBuilder.Columns(GridLength.Auto,UiBuilder.Star(1),GridLength.Auto,UiBuilder.Px(8),GridLength.Auto);
         UiBuilder.Put(help,UiBuilder.Image("icon-support",48,48),0);
-        var helptext=UiBuilder.Line("Есть вопрос?",13,"Muted",FontWeights.Normal);helptext.Margin=new Thickness(12,0,8,0);UiBuilder.Put(help,helptext,1);
-        var helpbutton=UiBuilder.Button("support","Поддержка ↗",ShowSupport);helpbutton.VerticalAlignment=VerticalAlignment.Center;UiBuilder.Put(help,helpbutton,2);
-        Button giftbutton=owned?UiBuilder.Button("gift","Подарить Dralavex ↗",()=>OpenWeb("gift/")):AccountButton();giftbutton.VerticalAlignment=VerticalAlignment.Center;
-        UiBuilder.Put(help,giftbutton,4);var helpBorder=UiBuilder.Box(help,14,true,"Surface");helpBorder.Padding=new Thickness(16,0,16,0);UiBuilder.Put(support,helpBorder,2);
+        var helpText=UiBuilder.Line("Есть вопрос?",13,"Muted",FontWeights.Normal);helpText.Margin=new Thickness(12,0,8,0);UiBuilder.Put(help,helpText,1);
+        var helpButton=UiBuilder.Button("support","Поддержка ↗",ShowSupport);helpButton.VerticalAlignment=VerticalAlignment.Center;UiBuilder.Put(help,helpButton,2);
+        Button giftButton=owned?UiBuilder.Button("gift","Подарить Dralavex ↗",()=>OpenWeb("gift/")):AccountButton();giftButton.VerticalAlignment=VerticalAlignment.Center;
+        UiBuilder.Put(help,giftButton,4);var helpBorder=UiBuilder.Box(help,14,true,"Surface");helpBorder.Padding=new Thickness(16,0,16,0);UiBuilder.Put(support,helpBorder,2);
         body.Children.Add(support);
     }
 

@@ -124,22 +124,22 @@ internal sealed partial class MainWindow : Window {
     int c = 1;
     foreach (string key in new[] { "heroes_on", "items_on" }) {
       bool heroes = key == "heroes_on";
-      var one = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0,0,20,0) };
-      string lab = heroes ? Localizer.Choose("Герои","Characters") : Localizer.Choose("Предметы","Objects");
-      var labT = UiBuilder.Line(lab, 15, "Ink", FontWeights.SemiBold); labT.Margin = new Thickness(0,0,9,0); one.Children.Add(labT);
+      var switchPanel = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0,0,20,0) };
+      string label = heroes ? Localizer.Choose("Герои","Characters") : Localizer.Choose("Предметы","Objects");
+      var labelText = UiBuilder.Line(label, 15, "Ink", FontWeights.SemiBold); labelText.Margin = new Thickness(0,0,9,0); switchPanel.Children.Add(labelText);
       // Switches stay disabled until the engine is ready, so toggles are not sent to an engine
       // that cannot handle them.
-      one.Children.Add(UiBuilder.Switch("catalog-" + key, lab, (heroes ? Desk.heroesOn : Desk.itemsOn), delegate(bool value) { ShelfAction(key, "", "", value); }, engineReady));
-      UiBuilder.Put(cols, one, c++, 0);
+      switchPanel.Children.Add(UiBuilder.Switch("catalog-" + key, label, (heroes ? Desk.heroesOn : Desk.itemsOn), delegate(bool value) { ShelfAction(key, "", "", value); }, engineReady));
+      UiBuilder.Put(cols, switchPanel, c++, 0);
     }
-    var cat = UiBuilder.Primary("catalog-arrange", Localizer.Choose("Расставить предметы","Arrange objects"), BeginArrangement);
+    var arrange = UiBuilder.Primary("catalog-arrange", Localizer.Choose("Расставить предметы","Arrange objects"), BeginArrangement);
     // Arranging only makes sense when at least one owned, enabled set contributes objects.
-    cat.IsEnabled = sets.Any(s => s.owned && s.enabled && (s.items ?? new ShelfItem[0]).Length > 0);
-    UiBuilder.Put(cols, cat, 3, 0);
+    arrange.IsEnabled = sets.Any(s => s.owned && s.enabled && (s.items ?? new ShelfItem[0]).Length > 0);
+    UiBuilder.Put(cols, arrange, 3, 0);
     body.Children.Add(cols);
     AddWinterOffer(body);
-    string msg = ShelfName("", Desk.catalogMessage);
-    if (!String.IsNullOrWhiteSpace(msg)) body.Children.Add(UiBuilder.Text(msg, 15, "Ink", false));
+    string catalogMessage = ShelfName("", Desk.catalogMessage);
+    if (!String.IsNullOrWhiteSpace(catalogMessage)) body.Children.Add(UiBuilder.Text(catalogMessage, 15, "Ink", false));
     // An empty shelf is treated as still loading, not as "no collections"; the restart notice and
     // header are still shown above it.
     if (sets.Length == 0) { body.Children.Add(UiBuilder.Text(Localizer.Choose("Загружаем коллекции…","Loading collections…"), 15, "Ink", false)); return; }
@@ -175,17 +175,17 @@ internal sealed partial class MainWindow : Window {
         // cannot be turned on from the grid.
         bool installed = set.owned && set.installed && set.compatible;
         // Справа от подписи оставляем место под переключатель коллекции.
-        double pay = installed ? 60 : 0;
-        title.Margin = new Thickness(0,9,pay,1); card.Children.Add(title);
+        double switchRoom = installed ? 60 : 0;
+        title.Margin = new Thickness(0,9,switchRoom,1); card.Children.Add(title);
         var status = UiBuilder.Line(ShelfStatus(set), 13, "Muted", FontWeights.Normal);
-        status.Margin = new Thickness(0,0,pay,0); card.Children.Add(status);
-        Button uncut = UiBuilder.Bare("pack-" + set.id, card, delegate { OpenShelf(set.id); }, title.Text);
+        status.Margin = new Thickness(0,0,switchRoom,0); card.Children.Add(status);
+        Button cardButton = UiBuilder.Bare("pack-" + set.id, card, delegate { OpenShelf(set.id); }, title.Text);
 
-        uncut.HorizontalContentAlignment = HorizontalAlignment.Stretch; uncut.VerticalContentAlignment = VerticalAlignment.Top;
-        uncut.Padding = new Thickness(0);
+        cardButton.HorizontalContentAlignment = HorizontalAlignment.Stretch; cardButton.VerticalContentAlignment = VerticalAlignment.Top;
+        cardButton.Padding = new Thickness(0);
         // The switch is a sibling of the card button, not its child, so toggling it does not also
         // open the details.
-        var shelfDeck = new Grid { VerticalAlignment = VerticalAlignment.Top }; shelfDeck.Children.Add(uncut);
+        var shelfDeck = new Grid { VerticalAlignment = VerticalAlignment.Top }; shelfDeck.Children.Add(cardButton);
         if (installed) {
           var on = UiBuilder.Switch("pack-enabled-" + set.id, title.Text, set.enabled, delegate(bool value) { ToggleCollection(set, value); }, engineReady);
           on.HorizontalAlignment = HorizontalAlignment.Right; on.VerticalAlignment = VerticalAlignment.Bottom; on.Margin = new Thickness(0,0,0,4);

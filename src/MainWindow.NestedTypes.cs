@@ -214,7 +214,7 @@ namespace SyvaVel {
         // dropped onto itself.
         SnowPlay.Piece target = Owner.lessonGame.Items.Find(piece => !ReferenceEquals(piece, source) && piece.Size < 3);
         if (target != null && source != null) {
-          Owner.lessonGame.Drop(source, target.X, new Func<string>(Owner.RandomHero));
+          Owner.lessonGame.Drop(source, target.X, Owner.RandomHero);
           draw();
         }
       }

@@ -89,7 +89,7 @@ namespace SyvaVel {
             DockPanel.SetDock(head,Dock.Top);
             head.Children.Add(UiBuilder.Text(title,18,"Ink",true));
             if(lead!=null){
-                var l=UiBuilder.Text(lead,13,"Muted",false);l.Margin=new Thickness(0,4,0,0);head.Children.Add(l);
+                var leadText=UiBuilder.Text(lead,13,"Muted",false);leadText.Margin=new Thickness(0,4,0,0);head.Children.Add(leadText);
             }
             body.Children.Add(head);
         }

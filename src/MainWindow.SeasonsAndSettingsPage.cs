@@ -106,7 +106,7 @@ namespace SyvaVel {
       actions.Children.Add(switcher);
       var feature = UiBuilder.Button("find-feature", UiBuilder.Glyph(
         "M12 3a9 9 0 1 0 0.01 0Z M9.6 9.3a2.5 2.5 0 0 1 4.8 0.9c0 1.7 -2.4 2.2 -2.4 3.6 M12 17.2h0.01",
-        20, "Ink", 2), new Action(ShowHelp), "Где что найти?");
+        20, "Ink", 2), ShowHelp, "Где что найти?");
       feature.Style = (Style)Application.Current.FindResource("IconButton");
       feature.ToolTip = Localizer.Translate("Где что найти?");
       feature.Margin = new Thickness(8, 0, 0, 0);
@@ -129,7 +129,7 @@ namespace SyvaVel {
       int selected = Desk.holidayMode == "manual" ? holidays.IndexOf(Desk.activeHoliday) + 1
                    : (Preferences.Holiday == 2 ? labels.Count - 1 : 0);
       var pick = UiBuilder.Choice("home-holiday", "Праздник", labels.ToArray(), selected,
-        new Action<int>(i => {
+        i => {
           Preferences.WelcomeWinter = false; Preferences.HolidayWeather = false;
           // Indices 1..n pick a holiday; 0 stores Holiday 0 (calendar) and the last index stores 2
           // (none), matching how selected is read back above.
@@ -140,12 +140,12 @@ namespace SyvaVel {
             Preferences.ManualHoliday = ""; Preferences.Holiday = i == 0 ? 0 : 2; Persist();
           }
           Render(false, "home-holiday");
-        }), 0);
+        }, 0);
       string state = Desk.holidayMode == "manual" ? "Вкл."
         : Desk.holidayMode == "calendar" ? "По календарю" : (Preferences.Holiday == 2 ? "Выкл." : "Вкл.");
       var shown = new StackPanel { Orientation = Orientation.Horizontal };
       shown.Children.Add(UiBuilder.Line(slim ? "Праздник" : Localizer.Translate("Праздник · ") + Localizer.Translate(state), 13,
-        ((Preferences.Festive || !slim)) ? "Ink" : "Muted", FontWeights.SemiBold));
+        (Preferences.Festive || !slim) ? "Ink" : "Muted", FontWeights.SemiBold));
       var chev = UiBuilder.Glyph("M6 9l6 6l6 -6", 12, "Ink", 2.5);
       chev.Margin = new Thickness(6, 0, 0, 0);
       shown.Children.Add(chev);

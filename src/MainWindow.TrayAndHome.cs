@@ -169,14 +169,14 @@ namespace SyvaVel
                 yield break;
             }
             yield return Pair("open", Desk.Has("dralavex-base") ? "Открыть Dralavex" : "Активировать Dralavex");
-            string Season = Preferences.EffectiveSeason;
+            string season = Preferences.EffectiveSeason;
             // On the home page the generic "put away the tool" wording is used. Elsewhere the
             // wording names the season's tool.
-            yield return Pair("tool", ToolActive ? (Page == "home" ? "Убрать инструмент" : Season == "winter" ? "Убрать лопату" : Season == "summer" ? "Убрать косилку" : "Убрать метлу")
-                : Season == "winter" ? "Взять лопату" : Season == "summer" ? "Взять косилку" : "Взять метлу");
-            if (Season == "winter")
+            yield return Pair("tool", ToolActive ? (Page == "home" ? "Убрать инструмент" : season == "winter" ? "Убрать лопату" : season == "summer" ? "Убрать косилку" : "Убрать метлу")
+                : season == "winter" ? "Взять лопату" : season == "summer" ? "Взять косилку" : "Взять метлу");
+            if (season == "winter")
                 yield return Pair("snowball", showingVehicle ? "Дождитесь уборщика" : "Покатать комок");
-            if (Season != "spring")
+            if (season != "spring")
                 yield return Pair("plow", Preferences.EffectiveSeason == "winter" ? (Swept ? "У края уже чисто" : "Уборщик") : Preferences.EffectiveSeason == "summer" ? "Газонокосилка" : "Дворник");
             yield return Pair("-", "");
             // The pause label depends on the window mode: 1 pauses or resumes, 0 puts effects to

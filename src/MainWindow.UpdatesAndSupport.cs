@@ -25,9 +25,9 @@ sealed partial class MainWindow : Window {
     if (badge.Child == null) {
       // The initial is taken from the last word of the name. GetNextTextElement keeps a surrogate
       // pair or combining sequence together as one glyph.
-      var initial = System.Linq.Enumerable.Last(name.Trim().Split(' '));
+      var initial = name.Trim().Split(' ').Last();
       badge.Background = UiBuilder.Brush("Selection");
-      badge.Child = new TextBlock { Text = System.Globalization.StringInfo.GetNextTextElement(initial).ToUpperInvariant(),
+      badge.Child = new TextBlock { Text = StringInfo.GetNextTextElement(initial).ToUpperInvariant(),
         FontFamily = TypeScale.Face, FontSize = 13, FontWeight = FontWeights.Bold,
         Foreground = UiBuilder.Brush("Ink"), HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
     }
@@ -243,8 +243,8 @@ sealed partial class MainWindow : Window {
   static string ShelfName(string id, Dictionary<string, string> names = null) {
     string name;
     if (names != null && names.TryGetValue(Localizer.English ? "en" : "ru", out name) && !string.IsNullOrWhiteSpace(name)) return name;
-    string[] names2;
-    return shelfNames.TryGetValue(id, out names2) ? names2[Localizer.English ? 1 : 0] : id;
+    string[] builtIn;
+    return shelfNames.TryGetValue(id, out builtIn) ? builtIn[Localizer.English ? 1 : 0] : id;
   }
   /// <summary>
   /// A missing set.names or id leaves names null, so the lookup falls back to the built-in names
@@ -325,10 +325,10 @@ sealed partial class MainWindow : Window {
       // A sheet narrower than its column count (or shorter than its row count) yields zero-sized
       // cells; those return null instead of reaching CroppedBitmap.
       if (width < 1 || height < 1) return null;
-      var bitmap2 = new CroppedBitmap(frames, new Int32Rect(x, y, width, height));
+      var crop = new CroppedBitmap(frames, new Int32Rect(x, y, width, height));
       // The crop is copied into a WriteableBitmap and frozen, so the cached frame stands alone and
       // can be shared across threads.
-      var writable = new WriteableBitmap(bitmap2);
+      var writable = new WriteableBitmap(crop);
       writable.Freeze();
       // The portrait cache is also cleared wholesale at 96 entries.
       if (portraits.Count >= 96) portraits.Clear();
@@ -361,7 +361,7 @@ sealed partial class MainWindow : Window {
       previewTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1.0 / Math.Max(1, Math.Min(15, sheet.fps))) };
       // The counter starts at 0 and advances before drawing, so the first tick shows sequence[1].
       // Entry 0 is skipped until the sequence wraps around.
-      previewTimer.Tick += delegate(object sender2, EventArgs e2) { frame = (frame + 1) % sheet.sequence.Length; draw(ReadPortrait(sheet, sheet.sequence[frame])); };
+      previewTimer.Tick += delegate { frame = (frame + 1) % sheet.sequence.Length; draw(ReadPortrait(sheet, sheet.sequence[frame])); };
       previewTimer.Start();
     };
     hit.MouseLeave += delegate(object sender, MouseEventArgs e) { stop(); };

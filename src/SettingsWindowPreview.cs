@@ -46,7 +46,7 @@ namespace SyvaVel
 			windows = new Canvas();
 			weather = new SceneWeather();
 			profile = p;
-			base.Height = (double)(compact ? 190 : 260);
+			base.Height = compact ? 190 : 260;
 			base.Background = new ImageBrush(ArtCatalog.Get("scene-wallpaper"))
 			{
 				Stretch = Stretch.UniformToFill
@@ -66,7 +66,7 @@ namespace SyvaVel
 			{
 				floor = Picture(canvas, "scene-snow-edge", new Rect(-7.0, 290.0, 834.0, 18.0));
 			}
-			TextBlock textBlock = new TextBlock
+			TextBlock caption = new TextBlock
 			{
 				Text = Localizer.Translate(profile.Festive ? "Праздничная зима" : profile.EffectiveName),
 				Foreground = Brushes.White,
@@ -83,9 +83,9 @@ namespace SyvaVel
 			weather.Width = canvas.Width;
 			weather.Height = canvas.Height;
 			canvas.Children.Add(weather);
-			canvas.Children.Add(textBlock);
-			Canvas.SetLeft(textBlock, 16.0);
-			Canvas.SetTop(textBlock, 12.0);
+			canvas.Children.Add(caption);
+			Canvas.SetLeft(caption, 16.0);
+			Canvas.SetTop(caption, 12.0);
 			base.SizeChanged += delegate
 			{
 				if (!(base.ActualWidth <= 0.0) && !(base.ActualHeight <= 0.0))
@@ -117,18 +117,18 @@ namespace SyvaVel
 				{
 					host.StateChanged += RefreshAnimation;
 				}
-				DependencyObject dependencyObject = VisualTreeHelper.GetParent(this);
-				while (dependencyObject != null)
+				DependencyObject parent = VisualTreeHelper.GetParent(this);
+				while (parent != null)
 				{
 					// Only the nearest enclosing ScrollViewer is watched; outer ones do not pause
 					// the animation.
-					scroller = dependencyObject as ScrollViewer;
+					scroller = parent as ScrollViewer;
 					if (scroller != null)
 					{
 						scroller.ScrollChanged += ScrollChanged;
 						break;
 					}
-					dependencyObject = VisualTreeHelper.GetParent(dependencyObject);
+					parent = VisualTreeHelper.GetParent(parent);
 				}
 				// Evaluates the state once on load, since no state or scroll event may fire until
 				// the user acts.
@@ -165,15 +165,15 @@ namespace SyvaVel
 		{
 			// Animation runs only while the panel is loaded, visible, attached to a window and
 			// that window is not minimised.
-			bool flag = IsLoaded && IsVisible && host != null && host.WindowState != WindowState.Minimized;
+			bool animate = IsLoaded && IsVisible && host != null && host.WindowState != WindowState.Minimized;
 			// Inside a scroll viewer the panel must also intersect the viewport vertically; a zero
 			// viewport height skips this check and leaves the earlier result.
-			if (flag && scroller != null && scroller.IsAncestorOf(this) && scroller.ViewportHeight > 0.0)
+			if (animate && scroller != null && scroller.IsAncestorOf(this) && scroller.ViewportHeight > 0.0)
 			{
 				Rect rect = base.TransformToAncestor(scroller).TransformBounds(new Rect(base.RenderSize));
-				flag = rect.Bottom > 0.0 && rect.Top < scroller.ViewportHeight;
+				animate = rect.Bottom > 0.0 && rect.Top < scroller.ViewportHeight;
 			}
-			weather.Configure(profile, false, flag);
+			weather.Configure(profile, false, animate);
 		}
 
 		private static Image Picture(Canvas target, string key, Rect bounds)
@@ -194,11 +194,11 @@ namespace SyvaVel
 		private Canvas Window(string id, Rect bounds)
 		{
 			Picture(windows, "scene-" + id, bounds);
-			Canvas canvas = UiBuilder.Tag(new Canvas
+			Canvas trim = UiBuilder.Tag(new Canvas
 			{
 				IsHitTestVisible = false
 			}, "preview-frame-" + id, "Украшения рамы");
-			windows.Children.Add(canvas);
+			windows.Children.Add(trim);
 			double left = bounds.Left;
 			double top = bounds.Top;
 			double width = bounds.Width;
@@ -206,38 +206,38 @@ namespace SyvaVel
 			{
 				if (profile.Festive)
 				{
-					Picture(canvas, "scene-garland", new Rect(left + 3.0, top - 1.0, width - 6.0, 16.0));
+					Picture(trim, "scene-garland", new Rect(left + 3.0, top - 1.0, width - 6.0, 16.0));
 				}
-				Picture(canvas, "scene-snow-edge", new Rect(left, top - 7.0, width, 9.0));
+				Picture(trim, "scene-snow-edge", new Rect(left, top - 7.0, width, 9.0));
 				if (profile.Festive && id == "explorer")
 				{
 					// Ornament positions are relative to the window's top-left; negative top
 					// offsets place them above the frame edge.
-					Picture(canvas, "material-candles", new Rect(left + width * 0.65 - 25.0, top - 36.0, 50.0, 33.0));
+					Picture(trim, "material-candles", new Rect(left + width * 0.65 - 25.0, top - 36.0, 50.0, 33.0));
 				}
 				if (profile.Festive && id == "chrome" && profile.HeroEnabled("bullfinch"))
 				{
-					Picture(canvas, "bird", new Rect(left + width * 0.68 - 19.0, top - 38.0, 38.0, 33.0));
+					Picture(trim, "bird", new Rect(left + width * 0.68 - 19.0, top - 38.0, 38.0, 33.0));
 				}
 			}
 			else if (profile.EffectiveSeason == "spring")
 			{
-				Picture(canvas, "scene-spring-branch", new Rect(left - 7.0, top - 31.0, 60.0, 46.0));
-				Picture(canvas, "material-blossom", new Rect(left + width * 0.78, top - 15.0, 23.0, 20.0));
+				Picture(trim, "scene-spring-branch", new Rect(left - 7.0, top - 31.0, 60.0, 46.0));
+				Picture(trim, "material-blossom", new Rect(left + width * 0.78, top - 15.0, 23.0, 20.0));
 			}
 			else if (profile.EffectiveSeason == "summer")
 			{
-				Picture(canvas, "material-green-leaf", new Rect(left + 5.0, top - 19.0, 34.0, 22.0));
-				Picture(canvas, "material-butterfly", new Rect(left + width * 0.7, top - 33.0, 39.0, 35.0));
+				Picture(trim, "material-green-leaf", new Rect(left + 5.0, top - 19.0, 34.0, 22.0));
+				Picture(trim, "material-butterfly", new Rect(left + width * 0.7, top - 33.0, 39.0, 35.0));
 			}
 			else
 			{
 				// Any season other than winter, spring or summer falls through to the autumn
 				// ornaments.
-				Picture(canvas, "material-oak-leaf", new Rect(left - 2.0, top - 22.0, 35.0, 26.0));
-				Picture(canvas, "material-autumn-leaf", new Rect(left + 40.0, top - 25.0, 30.0, 27.0));
+				Picture(trim, "material-oak-leaf", new Rect(left - 2.0, top - 22.0, 35.0, 26.0));
+				Picture(trim, "material-autumn-leaf", new Rect(left + 40.0, top - 25.0, 30.0, 27.0));
 			}
-			return canvas;
+			return trim;
 		}
 
 		/// <summary>
@@ -247,30 +247,30 @@ namespace SyvaVel
 		{
 			showExplorer = explorer;
 			showChrome = chrome;
-			explorerTrim.Visibility = ((!explorer) ? Visibility.Collapsed : Visibility.Visible);
-			chromeTrim.Visibility = ((!chrome) ? Visibility.Collapsed : Visibility.Visible);
-			double num = (canvas.Width - 820.0) * 0.5;
-			RectangleGeometry value = new RectangleGeometry(new Rect(0.0, 0.0, canvas.Width, canvas.Height));
-			RectangleGeometry geometry = new RectangleGeometry(Rect.Offset(explorerBounds, num, 0.0), 7.0, 7.0);
-			RectangleGeometry geometry2 = new RectangleGeometry(Rect.Offset(chromeBounds, num, 0.0), 7.0, 7.0);
+			explorerTrim.Visibility = explorer ? Visibility.Visible : Visibility.Collapsed;
+			chromeTrim.Visibility = chrome ? Visibility.Visible : Visibility.Collapsed;
+			double shift = (canvas.Width - 820.0) * 0.5;
+			RectangleGeometry scene = new RectangleGeometry(new Rect(0.0, 0.0, canvas.Width, canvas.Height));
+			RectangleGeometry explorerArea = new RectangleGeometry(Rect.Offset(explorerBounds, shift, 0.0), 7.0, 7.0);
+			RectangleGeometry chromeArea = new RectangleGeometry(Rect.Offset(chromeBounds, shift, 0.0), 7.0, 7.0);
 			// Weather drawn behind the windows covers the whole scene minus both window
 			// rectangles, whatever the frame visibility, so particles never show through a mock
 			// window.
-			PathGeometry pathGeometry = Geometry.Combine(Geometry.Combine(value, geometry, GeometryCombineMode.Exclude, null), geometry2, GeometryCombineMode.Exclude, null);
+			PathGeometry behind = Geometry.Combine(Geometry.Combine(scene, explorerArea, GeometryCombineMode.Exclude, null), chromeArea, GeometryCombineMode.Exclude, null);
 			// Frozen geometries are read-only and cheaper for the weather control to reuse on each
 			// render.
-			pathGeometry.Freeze();
-			weather.BehindWindows = pathGeometry;
-			Geometry geometry3 = value;
+			behind.Freeze();
+			weather.BehindWindows = behind;
+			Geometry front = scene;
 			if (!explorer)
 			{
-				geometry3 = Geometry.Combine(value, geometry, GeometryCombineMode.Exclude, null);
+				front = Geometry.Combine(scene, explorerArea, GeometryCombineMode.Exclude, null);
 			}
 			// Weather drawn in front covers the open scene plus the window areas whose frames are
 			// shown; a hidden frame's window area is cut out of this layer.
-			geometry3 = Geometry.Combine(geometry3, geometry2, chrome ? GeometryCombineMode.Union : GeometryCombineMode.Exclude, null);
-			geometry3.Freeze();
-			weather.BeforeWindows = geometry3;
+			front = Geometry.Combine(front, chromeArea, chrome ? GeometryCombineMode.Union : GeometryCombineMode.Exclude, null);
+			front.Freeze();
+			weather.BeforeWindows = front;
 			weather.InvalidateVisual();
 		}
 	}

@@ -62,15 +62,15 @@ namespace SyvaVel
             };
             // These tables are matched to keys by index, so all three arrays must keep the same
             // length and order.
-            string[] dk = { "#102920", "#0F251F", "#18362D", "#172F28", "#415B50",
+            string[] darkColors = { "#102920", "#0F251F", "#18362D", "#172F28", "#415B50",
                             "#F5F4E3", "#C0D0C4", "#98E0B3", "#103426", "#294B3F",
                             "#68786F", "#A8EBC5" };
-            string[] lk = { "#F6F3E9", "#FAF8EF", "#FFFDF6", "#F3F3E8", "#A2B5A6",
+            string[] lightColors = { "#F6F3E9", "#FAF8EF", "#FFFDF6", "#F3F3E8", "#A2B5A6",
                             "#253F32", "#4E6758", "#347754", "#FFFFFF", "#DDECE1",
                             "#768179", "#245F43" };
             ResourceDictionary resources = Application.Current.Resources;
             for (int i = 0; i < keys.Length; i++)
-                resources[keys[i]] = Solid((dark ? dk : lk)[i]);
+                resources[keys[i]] = Solid((dark ? darkColors : lightColors)[i]);
             // High contrast overrides the palette after it is set, so system colours always win.
             if (SystemParameters.HighContrast)
             {
