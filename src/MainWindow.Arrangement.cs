@@ -60,14 +60,14 @@ namespace SyvaVel {
             content.Children.Add(foot);
             if (set.tools != null && set.tools.Contains(id)) {
                 var replaces = UiBuilder.Text(id == "leaf-vacuum" ? Localizer.Choose("Собирает листья", "Collects leaves")
-                    : Localizer.Choose("Вместо обычной", "Replaces standard tool"), 13, "Muted", false);
+                    : Localizer.Choose("Вместо обычной", "Replaces standard tool"), TypeScale.Hint, "Muted", false);
                 replaces.TextAlignment = TextAlignment.Center;
                 foot.Children.Add(replaces);
             }
             // Only owned members with an action get the check mark and become clickable. Others
             // render as a static box.
             if (action != null && set.owned) {
-                var mark = UiBuilder.Line(on ? "✓" : "", 15, on ? "AccentInk" : "Muted", FontWeights.Bold);
+                var mark = UiBuilder.Line(on ? "✓" : "", TypeScale.Body, on ? "AccentInk" : "Muted", FontWeights.Bold);
                 mark.TextAlignment = TextAlignment.Center;
                 content.Children.Add(new Border {
                     Width = 26, Height = 26, CornerRadius = new CornerRadius(13),
@@ -111,13 +111,13 @@ namespace SyvaVel {
             // The width follows the window but never drops below 290.
             var group = new StackPanel { MaxWidth = Math.Max(290, ActualWidth - 70), Margin = new Thickness(0, 5, 16, 16) };
             var heading = new StackPanel { Orientation = Orientation.Horizontal };
-            heading.Children.Add(UiBuilder.Line(title, 18, "Ink", FontWeights.SemiBold));
+            heading.Children.Add(UiBuilder.Line(title, TypeScale.Section, "Ink", FontWeights.SemiBold));
             if (action != null) {
                 action.Margin = new Thickness(12, 0, 0, 0);
                 heading.Children.Add(action);
             }
             group.Children.Add(heading);
-            if (hint != null) group.Children.Add(UiBuilder.Text(hint, 13, "Muted", false));
+            if (hint != null) group.Children.Add(UiBuilder.Text(hint, TypeScale.Hint, "Muted", false));
             var shelf = new WrapPanel { Margin = new Thickness(0, 10, 0, 0) };
             foreach (FrameworkElement it in contents) {
                 it.Margin = new Thickness(0, 0, 8, 8);
@@ -228,7 +228,7 @@ namespace SyvaVel {
             try {
                 var keep = new HashSet<string>(); var shown = new StackPanel { Margin = new Thickness(18) };
                 var heading = UiBuilder.Columns(new[] { UiBuilder.Star(1), GridLength.Auto, UiBuilder.Px(10), GridLength.Auto });
-                var title = UiBuilder.Line(Localizer.Choose("Расставьте предметы", "Arrange objects"), 18, "Ink", FontWeights.SemiBold);
+                var title = UiBuilder.Line(Localizer.Choose("Расставьте предметы", "Arrange objects"), TypeScale.Section, "Ink", FontWeights.SemiBold);
                 title.Cursor = Cursors.SizeAll;
                 title.ToolTip = Localizer.Choose("Переместить панель", "Move toolbar");
                 title.MouseLeftButtonDown += delegate { if (arrangeBar != null) { arrangeBarMoved = true; arrangeBar.DragMove(); } };
@@ -273,7 +273,7 @@ namespace SyvaVel {
                         if (monitor != null) { SendPosition("plus", set, item, 0, monitor, pointer.X, pointer.Y, DockAt(monitor, pointer.Y, pointer.Y, Dpi(arrangeBar))); e.Handled = true; }
                     };
                     tile.Children.Add(image);
-                    var label = UiBuilder.Text(MemberName(set, item.id), 13, "Ink", true); label.TextAlignment = TextAlignment.Center;
+                    var label = UiBuilder.Text(MemberName(set, item.id), TypeScale.Hint, "Ink", true); label.TextAlignment = TextAlignment.Center;
                     tile.Children.Add(label); tile.Children.Add(Counter(set, item));
                     shelf.Children.Add(UiBuilder.Box(tile, 12, true, "Surface"));
                     ShelfPlace[] places = item.places ?? new ShelfPlace[0];

@@ -274,14 +274,14 @@ namespace SyvaVel
             double glyph = large ? 62 : 46;
             UiBuilder.Put(top, new Border { Width = box, Height = box, CornerRadius = new CornerRadius(12), Background = UiBuilder.Brush("Field"), Child = UiBuilder.Image(a[2], glyph, glyph) }, 0, 0);
             StackPanel text = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(large ? 14 : 12, 0, 0, 0) };
-            if (large) { text.Children.Add(UiBuilder.Line(a[3], 18, "Ink", FontWeights.SemiBold)); var source = UiBuilder.Line(a[4], 13, "Muted", FontWeights.Normal); source.Margin = new Thickness(0, 2, 0, 0); text.Children.Add(source); }
-            else { text.Children.Add(UiBuilder.Line(SeasonWhen[season], 13, "Muted", FontWeights.Normal)); var title = UiBuilder.Line(a[3], 15, "Ink", FontWeights.SemiBold); title.LineHeight = 20; title.Margin = new Thickness(0, 2, 0, 0); text.Children.Add(title); }
+            if (large) { text.Children.Add(UiBuilder.Line(a[3], TypeScale.Section, "Ink", FontWeights.SemiBold)); var source = UiBuilder.Line(a[4], TypeScale.Hint, "Muted", FontWeights.Normal); source.Margin = new Thickness(0, 2, 0, 0); text.Children.Add(source); }
+            else { text.Children.Add(UiBuilder.Line(SeasonWhen[season], TypeScale.Hint, "Muted", FontWeights.Normal)); var title = UiBuilder.Line(a[3], TypeScale.Body, "Ink", FontWeights.SemiBold); title.LineHeight = 20; title.Margin = new Thickness(0, 2, 0, 0); text.Children.Add(title); }
             UiBuilder.Put(top, text, 1, 0); DockPanel.SetDock(top, Dock.Top); panel.Children.Add(top);
-            TextBlock action = large ? UiBuilder.Text(a[5], 15, "Ink", false) : UiBuilder.Text(a[5], 13, "Muted", false); action.Margin = new Thickness(0, large ? 14 : 10, 0, 0); DockPanel.SetDock(action, Dock.Top); panel.Children.Add(action);
-            if (large) { var detail = UiBuilder.Text(a[6], 13, "Muted", false); detail.Margin = new Thickness(0, 6, 0, 0); DockPanel.SetDock(detail, Dock.Top); panel.Children.Add(detail); }
+            TextBlock action = large ? UiBuilder.Text(a[5], TypeScale.Body, "Ink", false) : UiBuilder.Text(a[5], TypeScale.Hint, "Muted", false); action.Margin = new Thickness(0, large ? 14 : 10, 0, 0); DockPanel.SetDock(action, Dock.Top); panel.Children.Add(action);
+            if (large) { var detail = UiBuilder.Text(a[6], TypeScale.Hint, "Muted", false); detail.Margin = new Thickness(0, 6, 0, 0); DockPanel.SetDock(detail, Dock.Top); panel.Children.Add(detail); }
             // The button is docked to the bottom but inserted first, because a DockPanel docks
             // children in order and LastChildFill is off.
-            var practice = UiBuilder.Button("guide-" + id, UiBuilder.IconCaption("M7 4.5v15l12.5 -7.5z", "Попробовать здесь", large ? 15 : 13, true, large ? 14 : 12, "Ink"), () => Practice(id), Localizer.Translate("Попробовать здесь") + ": " + Localizer.Translate(a[3])); if (!large) UiBuilder.Small(practice); practice.HorizontalAlignment = System.Windows.HorizontalAlignment.Left; DockPanel.SetDock(practice, Dock.Bottom); panel.Children.Insert(0, practice);
+            var practice = UiBuilder.Button("guide-" + id, UiBuilder.IconCaption(Glyphs.Play, "Попробовать здесь", large ? TypeScale.Body : TypeScale.Hint, true, large ? 14 : 12, "Ink"), () => Practice(id), Localizer.Translate("Попробовать здесь") + ": " + Localizer.Translate(a[3])); if (!large) UiBuilder.Small(practice); practice.HorizontalAlignment = System.Windows.HorizontalAlignment.Left; DockPanel.SetDock(practice, Dock.Bottom); panel.Children.Insert(0, practice);
             Border card = UiBuilder.Box(panel, 14, true, "Surface"); card.Padding = new Thickness(16);
             return card;
         }

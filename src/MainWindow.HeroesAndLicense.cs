@@ -27,11 +27,11 @@ sealed partial class MainWindow : Window{
         var anchor=new Grid();
         var stack=new StackPanel{ VerticalAlignment=VerticalAlignment.Center, HorizontalAlignment=System.Windows.HorizontalAlignment.Center };
         var image=UiBuilder.Image("hero-"+key,84,84); image.Opacity=shown?1:0.35; stack.Children.Add(image);
-        var label=UiBuilder.Line(name,15,shown?"Ink":"Muted",FontWeights.SemiBold); label.LineHeight=20; label.TextAlignment=TextAlignment.Center; label.HorizontalAlignment=System.Windows.HorizontalAlignment.Center; label.Margin=new Thickness(0,6,0,0); stack.Children.Add(label);
+        var label=UiBuilder.Line(name,TypeScale.Body,shown?"Ink":"Muted",FontWeights.SemiBold); label.LineHeight=20; label.TextAlignment=TextAlignment.Center; label.HorizontalAlignment=System.Windows.HorizontalAlignment.Center; label.Margin=new Thickness(0,6,0,0); stack.Children.Add(label);
         var tile=UiBuilder.Card("item-"+key,stack,()=>SelectHero(key),Localizer.Translate(name)+(shown?"":Localizer.Translate(", скрыт"))+Localizer.Translate(", подробнее"));
         tile.Padding=new Thickness(10); if(selected){tile.Background=UiBuilder.Brush("Selection");tile.BorderBrush=UiBuilder.Brush("Accent");}
         anchor.Children.Add(tile);
-        var eye=UiBuilder.Bare("hero-enabled-"+key,UiBuilder.Glyph(shown?"M10 12a2 2 0 1 0 4 0a2 2 0 0 0 -4 0 M21 12c-2.4 4 -5.4 6 -9 6c-3.6 0 -6.6 -2 -9 -6c2.4 -4 5.4 -6 9 -6c3.6 0 6.6 2 9 6":"M10.585 10.587a2 2 0 0 0 2.829 2.828 M16.681 16.673a8.717 8.717 0 0 1 -4.681 1.327c-3.6 0 -6.6 -2 -9 -6c1.272 -2.12 2.712 -3.678 4.32 -4.674 M10.18 6.18a9.055 9.055 0 0 1 1.82 -0.18c3.6 0 6.6 2 9 6c-0.666 1.11 -1.379 2.067 -2.138 2.87 M3 3l18 18",18,"Muted",2,false),()=>ToggleHero(key),Localizer.Translate("Показывать героя «")+Localizer.Translate(name)+Localizer.Choose("»","”"));
+        var eye=UiBuilder.Bare("hero-enabled-"+key,UiBuilder.Glyph(shown?Glyphs.Eye:Glyphs.EyeOff,18,"Muted",2,false),()=>ToggleHero(key),Localizer.Translate("Показывать героя «")+Localizer.Translate(name)+Localizer.Choose("»","”"));
         eye.Width=30;eye.Height=30;eye.HorizontalAlignment=System.Windows.HorizontalAlignment.Right;eye.VerticalAlignment=VerticalAlignment.Top;eye.Margin=new Thickness(0,6,6,0);
         // The eye stays visible but disabled until the set is ready; ShowOnDisabled keeps the
         // tooltip explaining why it cannot be pressed.
@@ -63,14 +63,14 @@ sealed partial class MainWindow : Window{
         UiBuilder.Put(grid,PackPicture(pack.Key),0);
         var text=new StackPanel{VerticalAlignment=VerticalAlignment.Center,Margin=new Thickness(16,0,12,0)};
         var title=new StackPanel{Orientation=Orientation.Horizontal};
-        title.Children.Add(UiBuilder.Line(pack.Title,18,"Ink",FontWeights.SemiBold));if(owned){var tag=UiBuilder.Pill(Desk.full?"В подарке":"Куплено",true);tag.Margin=new Thickness(10,0,0,0);title.Children.Add(tag);}text.Children.Add(title);
+        title.Children.Add(UiBuilder.Line(pack.Title,TypeScale.Section,"Ink",FontWeights.SemiBold));if(owned){var tag=UiBuilder.Pill(Desk.full?"В подарке":"Куплено",true);tag.Margin=new Thickness(10,0,0,0);title.Children.Add(tag);}text.Children.Add(title);
         // The cast line is added only for owned packs that have a cast.
-        var caption=UiBuilder.Line(Localizer.Translate(pack.SeasonLabel)+(pack.Cast!=null&&owned?" · "+Localizer.Translate(pack.Cast):""),13,"Muted",FontWeights.Normal);caption.Margin=new Thickness(0,4,0,0);text.Children.Add(caption);
+        var caption=UiBuilder.Line(Localizer.Translate(pack.SeasonLabel)+(pack.Cast!=null&&owned?" · "+Localizer.Translate(pack.Cast):""),TypeScale.Hint,"Muted",FontWeights.Normal);caption.Margin=new Thickness(0,4,0,0);text.Children.Add(caption);
         UiBuilder.Put(grid,text,1);
         // Owned packs get a download button only while not installed; an installed owned pack has
         // no button in column 3.
         if(owned){if(!Desk.Installed(pack.Key))UiBuilder.Put(grid,UiBuilder.Button("pack-download","Скачать",()=>{if(bridge!=null)bridge.Send(new BridgeCommand<string,string>("download",pack.Key));Notice("Проверяем коллекцию для загрузки.");},Localizer.Translate("Скачать «")+Localizer.Translate(pack.Title)+Localizer.Choose("»","”")),3);}
-        else{var price=Desk.Price(pack.Key);if(price!=null){var priceTag=UiBuilder.Line(price,15,"Ink",FontWeights.SemiBold);priceTag.Margin=new Thickness(0,0,16,0);UiBuilder.Put(grid,priceTag,2);}UiBuilder.Put(grid,UiBuilder.Button("pack-buy-"+pack.Key,"Подробнее ↗",()=>OpenWeb("#collection-"+pack.Key),Localizer.Choose("«","“")+Localizer.Translate(pack.Title)+Localizer.Translate("» — подробнее на сайте")),3);}
+        else{var price=Desk.Price(pack.Key);if(price!=null){var priceTag=UiBuilder.Line(price,TypeScale.Body,"Ink",FontWeights.SemiBold);priceTag.Margin=new Thickness(0,0,16,0);UiBuilder.Put(grid,priceTag,2);}UiBuilder.Put(grid,UiBuilder.Button("pack-buy-"+pack.Key,"Подробнее ↗",()=>OpenWeb("#collection-"+pack.Key),Localizer.Choose("«","“")+Localizer.Translate(pack.Title)+Localizer.Translate("» — подробнее на сайте")),3);}
         var border=UiBuilder.Box(grid,14,true,"Surface");border.Height=96;border.Padding=new Thickness(8,8,16,8);AutomationProperties.SetAutomationId(border,"pack-"+pack.Key);return border;
     }
 
@@ -90,10 +90,10 @@ sealed partial class MainWindow : Window{
         // The status line depends on the set kind: packs show purchase state, holidays show
         // holiday state, and any other kind is described as part of the base app.
         var status=set.Kind=="pack"?Localizer.Translate(set.Title)+" · "+PackStatus(set.Pack).ToLowerInvariant():set.Kind=="holiday"?Localizer.Translate(set.Title)+" · "+Localizer.Translate(HolidayState(HolidayOf(set))).ToLowerInvariant():Localizer.Translate(set.Title)+Localizer.Translate(" · в базовой Dralavex");
-        var category=UiBuilder.Text(status,13,"Muted",false);category.Margin=new Thickness(0,16,0,0);DockPanel.SetDock(category,Dock.Top);panel.Children.Add(category);
-        var name=UiBuilder.Text(hero[1],18,"Ink",true);name.Margin=new Thickness(0,4,0,0);DockPanel.SetDock(name,Dock.Top);panel.Children.Add(name);
-        var summary=UiBuilder.Text(hero[2],15,"Ink",false);summary.Margin=new Thickness(0,8,0,0);DockPanel.SetDock(summary,Dock.Top);panel.Children.Add(summary);
-        var grid=UiBuilder.Columns(UiBuilder.Star(1),GridLength.Auto);UiBuilder.Put(grid,UiBuilder.Text("Показывать на рабочем столе",15,"Ink",false),0);
+        var category=UiBuilder.Text(status,TypeScale.Hint,"Muted",false);category.Margin=new Thickness(0,16,0,0);DockPanel.SetDock(category,Dock.Top);panel.Children.Add(category);
+        var name=UiBuilder.Text(hero[1],TypeScale.Section,"Ink",true);name.Margin=new Thickness(0,4,0,0);DockPanel.SetDock(name,Dock.Top);panel.Children.Add(name);
+        var summary=UiBuilder.Text(hero[2],TypeScale.Body,"Ink",false);summary.Margin=new Thickness(0,8,0,0);DockPanel.SetDock(summary,Dock.Top);panel.Children.Add(summary);
+        var grid=UiBuilder.Columns(UiBuilder.Star(1),GridLength.Auto);UiBuilder.Put(grid,UiBuilder.Text("Показывать на рабочем столе",TypeScale.Body,"Ink",false),0);
         // The switch writes the inverse of ToggleHero: on removes the hero from the hidden list
         // and off adds it. It is disabled whenever the set is not ready.
         UiBuilder.Put(grid,UiBuilder.Switch("hero-show",Localizer.Translate("Показывать героя «")+Localizer.Translate(hero[1])+Localizer.Choose("»","”"),ready&&Preferences.HeroEnabled(hero[0]),on=>{if(on)Preferences.HiddenHeroes.Remove(hero[0]);else Preferences.HiddenHeroes.Add(hero[0]);Persist();Render(false,"hero-show");},ready),1);
@@ -117,8 +117,8 @@ sealed partial class MainWindow : Window{
 
     Border ActivationCard(bool owned){
         var panel=new StackPanel();
-        panel.Children.Add(UiBuilder.Text(owned?"Подарочный код или ключ":"Активировать Dralavex",18,"Ink",true));
-        if(!owned){var hint=UiBuilder.Text("Введите ключ из «Моих покупок» или подарочный код для приложения.",13,"Muted",false);hint.Margin=new Thickness(0,4,0,0);panel.Children.Add(hint);}
+        panel.Children.Add(UiBuilder.Text(owned?"Подарочный код или ключ":"Активировать Dralavex",TypeScale.Section,"Ink",true));
+        if(!owned){var hint=UiBuilder.Text("Введите ключ из «Моих покупок» или подарочный код для приложения.",TypeScale.Hint,"Muted",false);hint.Margin=new Thickness(0,4,0,0);panel.Children.Add(hint);}
         var grid=UiBuilder.Columns(UiBuilder.Star(1),UiBuilder.Px(8),GridLength.Auto);grid.Margin=new Thickness(0,12,0,0);panel.Children.Add(grid);
         var key=UiBuilder.Input("activation-key","Подарочный код или ключ","Ключ или подарочный код",double.NaN);key.Height=40;key.MaxLength=200;
         // The card is rebuilt on every render, so the text and selection of the previous input are
@@ -140,7 +140,7 @@ sealed partial class MainWindow : Window{
         // reaching other handlers.
         key.KeyDown+=(s,e)=>{if(e.Key==Key.Return){activate.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));e.Handled=true;}};
         var status=LicenseMessage(Desk.storeStatus);
-        if(status!=null||owned){var message=UiBuilder.Text(status??"Коллекции из подарка появятся в «Героях и коллекциях».",13,status==null?"Muted":"Ink",false);message.Margin=new Thickness(0,10,0,0);panel.Children.Add(message);}
+        if(status!=null||owned){var message=UiBuilder.Text(status??"Коллекции из подарка появятся в «Героях и коллекциях».",TypeScale.Hint,status==null?"Muted":"Ink",false);message.Margin=new Thickness(0,10,0,0);panel.Children.Add(message);}
         var box=UiBuilder.Box(panel,14,true,"Surface");box.Padding=new Thickness(24,16,24,16);return box;
     }
 
@@ -157,9 +157,9 @@ sealed partial class MainWindow : Window{
         UiBuilder.Put(header,UiBuilder.Image("icon-purchases",64,64),0);
         var text=new StackPanel{VerticalAlignment=VerticalAlignment.Center,Margin=new Thickness(16,0,0,0)};
         var titleLine=new StackPanel{Orientation=Orientation.Horizontal};
-        titleLine.Children.Add(UiBuilder.Line(owned?Desk.full?"Dralavex · полный доступ в подарок":"Dralavex · полный доступ":"Знакомство с Dralavex",18,"Ink",FontWeights.SemiBold));
+        titleLine.Children.Add(UiBuilder.Line(owned?Desk.full?"Dralavex · полный доступ в подарок":"Dralavex · полный доступ":"Знакомство с Dralavex",TypeScale.Section,"Ink",FontWeights.SemiBold));
         var status=UiBuilder.Pill(owned?"Активна":"Без ключа",owned);status.Margin=new Thickness(10,0,0,0);titleLine.Children.Add(status);text.Children.Add(titleLine);
-        var summary=UiBuilder.Text(owned?"Все сезоны, праздники и герои базовой версии. Обновления — бесплатно.":"В окне можно играть сколько угодно. Раз в день — пять минут на рабочем столе.",13,"Muted",false);summary.Margin=new Thickness(0,4,0,0);text.Children.Add(summary);
+        var summary=UiBuilder.Text(owned?"Все сезоны, праздники и герои базовой версии. Обновления — бесплатно.":"В окне можно играть сколько угодно. Раз в день — пять минут на рабочем столе.",TypeScale.Hint,"Muted",false);summary.Margin=new Thickness(0,4,0,0);text.Children.Add(summary);
         UiBuilder.Put(header,text,1);
         if(!owned)UiBuilder.Put(header,UiBuilder.Primary("license-buy",Localizer.Choose("Купить Dralavex","Buy Dralavex"),()=>OpenWeb("")),2);
 
@@ -191,8 +191,8 @@ sealed partial class MainWindow : Window{
 
         var actions=owned?UiBuilder.Columns(UiBuilder.Star(1),UiBuilder.Px(16),UiBuilder.Star(1)):new Grid();actions.Height=owned?196:162;actions.Margin=new Thickness(0,16,0,0);
         var transferText=new DockPanel{LastChildFill=false};
-        var transferTitle=UiBuilder.Text(owned?"Перенести на другой ПК":"Подарить Dralavex",18,"Ink",true);DockPanel.SetDock(transferTitle,Dock.Top);transferText.Children.Add(transferTitle);
-        var transferCopy=UiBuilder.Text(owned?Desk.direct_gift?Localizer.Choose("Попросите того, кто выдал код, освободить старый ПК в разделе «Лицензии и ПК». Введите тот же код на новом ПК. Перенос бесплатный.","Ask the person who gave you the code to release the old PC in Licenses and PCs. Enter the same code on your new PC. The transfer is free."):Localizer.Choose("В «Моих покупках» → «Ваши компьютеры» нажмите «Освободить место» у старого ПК и подтвердите. Введите тот же ключ на новом ПК. Перенос бесплатный.","In My purchases → Your computers, choose Free up slot for the old PC and confirm. Enter the same key on your new PC. The transfer is free."):"Друг получит ссылку на подарок. Если в подарке есть Dralavex, после получения ключ появится в «Моих покупках».",15,"Muted",false);transferCopy.Margin=new Thickness(0,8,0,0);DockPanel.SetDock(transferCopy,Dock.Top);transferText.Children.Add(transferCopy);
+        var transferTitle=UiBuilder.Text(owned?"Перенести на другой ПК":"Подарить Dralavex",TypeScale.Section,"Ink",true);DockPanel.SetDock(transferTitle,Dock.Top);transferText.Children.Add(transferTitle);
+        var transferCopy=UiBuilder.Text(owned?Desk.direct_gift?Localizer.Choose("Попросите того, кто выдал код, освободить старый ПК в разделе «Лицензии и ПК». Введите тот же код на новом ПК. Перенос бесплатный.","Ask the person who gave you the code to release the old PC in Licenses and PCs. Enter the same code on your new PC. The transfer is free."):Localizer.Choose("В «Моих покупках» → «Ваши компьютеры» нажмите «Освободить место» у старого ПК и подтвердите. Введите тот же ключ на новом ПК. Перенос бесплатный.","In My purchases → Your computers, choose Free up slot for the old PC and confirm. Enter the same key on your new PC. The transfer is free."):"Друг получит ссылку на подарок. Если в подарке есть Dralavex, после получения ключ появится в «Моих покупках».",TypeScale.Body,"Muted",false);transferCopy.Margin=new Thickness(0,8,0,0);DockPanel.SetDock(transferCopy,Dock.Top);transferText.Children.Add(transferCopy);
         // The transfer action depends on the license: without one it offers a gift, a direct gift
         // goes to support because a third party holds the seats, and otherwise it opens the
         // account page.
@@ -209,9 +209,9 @@ sealed partial class MainWindow : Window{
         // others, so three packs read as the first title " and 2 more".
         UiBuilder.Put(shelf,mine.Count>0?(UIElement)UiBuilder.Cover("collection-"+mine[0].Key,96,60,8):UiBuilder.Image("icon-catalog",60,60),0);
         var shelfText=new StackPanel{VerticalAlignment=VerticalAlignment.Center,Margin=new Thickness(14,0,8,0)};
-        shelfText.Children.Add(UiBuilder.Line(mine.Count>0?"Ваши коллекции":"Коллекции",13,"Muted",FontWeights.Normal));
+        shelfText.Children.Add(UiBuilder.Line(mine.Count>0?"Ваши коллекции":"Коллекции",TypeScale.Hint,"Muted",FontWeights.Normal));
         var shelfTitle=new StackPanel{Orientation=Orientation.Horizontal,Margin=new Thickness(0,2,0,0)};
-        shelfTitle.Children.Add(UiBuilder.Line(mine.Count==0?"Пока нет покупок":mine.Count==1?mine[0].Title:Localizer.Translate(mine[0].Title)+Localizer.Choose(" и ещё "," + ")+(mine.Count-1),15,"Ink",FontWeights.SemiBold));
+        shelfTitle.Children.Add(UiBuilder.Line(mine.Count==0?"Пока нет покупок":mine.Count==1?mine[0].Title:Localizer.Translate(mine[0].Title)+Localizer.Choose(" и ещё "," + ")+(mine.Count-1),TypeScale.Body,"Ink",FontWeights.SemiBold));
         if(mine.Count>0){var tag=UiBuilder.Pill(Desk.full?"В подарке":"Куплено",true);tag.Margin=new Thickness(8,0,0,0);shelfTitle.Children.Add(tag);}
         shelfText.Children.Add(shelfTitle);UiBuilder.Put(shelf,shelfText,1);
         // The gallery opens on the owned tab only when there is something owned.
@@ -219,7 +219,7 @@ sealed partial class MainWindow : Window{
         var shelfPanel=UiBuilder.Box(shelf,14,true,"Surface");shelfPanel.Padding=new Thickness(12,0,16,0);UiBuilder.Put(support,shelfPanel,0);
         var help=UiBuilder.Columns(GridLength.Auto,UiBuilder.Star(1),GridLength.Auto,UiBuilder.Px(8),GridLength.Auto);
         UiBuilder.Put(help,UiBuilder.Image("icon-support",48,48),0);
-        var helpText=UiBuilder.Line("Есть вопрос?",13,"Muted",FontWeights.Normal);helpText.Margin=new Thickness(12,0,8,0);UiBuilder.Put(help,helpText,1);
+        var helpText=UiBuilder.Line("Есть вопрос?",TypeScale.Hint,"Muted",FontWeights.Normal);helpText.Margin=new Thickness(12,0,8,0);UiBuilder.Put(help,helpText,1);
         var helpButton=UiBuilder.Button("support","Поддержка ↗",ShowSupport);helpButton.VerticalAlignment=VerticalAlignment.Center;UiBuilder.Put(help,helpButton,2);
         Button giftButton=owned?UiBuilder.Button("gift","Подарить Dralavex ↗",()=>OpenWeb("gift/")):AccountButton();giftButton.VerticalAlignment=VerticalAlignment.Center;
         UiBuilder.Put(help,giftButton,4);var helpBorder=UiBuilder.Box(help,14,true,"Surface");helpBorder.Padding=new Thickness(16,0,16,0);UiBuilder.Put(support,helpBorder,2);
@@ -233,10 +233,10 @@ sealed partial class MainWindow : Window{
     Button AccountButton(){var account=UiBuilder.Button("account","Мои покупки ↗",OpenAccount);account.IsEnabled=!String.IsNullOrWhiteSpace(Desk.accountUrl);return account;}
 
     static FrameworkElement Fact(string id,string label,string value){
-        var stack=new StackPanel();stack.Children.Add(UiBuilder.Line(label,13,"Muted",FontWeights.Normal));
+        var stack=new StackPanel();stack.Children.Add(UiBuilder.Line(label,TypeScale.Hint,"Muted",FontWeights.Normal));
         // The value is used as the element's accessible name, so screen readers read the fact
         // itself rather than its label.
-        var line=UiBuilder.RawText(value,15,"Ink",FontWeights.SemiBold);line.Margin=new Thickness(0,4,0,0);UiBuilder.Tag(line,id,value);stack.Children.Add(line);return stack;
+        var line=UiBuilder.RawText(value,TypeScale.Body,"Ink",FontWeights.SemiBold);line.Margin=new Thickness(0,4,0,0);UiBuilder.Tag(line,id,value);stack.Children.Add(line);return stack;
     }
 }
 

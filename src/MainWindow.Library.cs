@@ -98,7 +98,7 @@ internal sealed partial class MainWindow : Window {
     if (pending == null || deferredNotice == pending.id) return;
     var row = new WrapPanel { Margin = new Thickness(0,8,0,12), VerticalAlignment = VerticalAlignment.Center };
     string label = ShelfName(pending.id, pending.title);
-    row.Children.Add(UiBuilder.Text(Localizer.Choose("Перезапустить Dralavex, чтобы включить «" + label + "»?", "Restart Dralavex to turn on “" + label + "”?"), 15, "Ink", false));
+    row.Children.Add(UiBuilder.Text(Localizer.Choose("Перезапустить Dralavex, чтобы включить «" + label + "»?", "Restart Dralavex to turn on “" + label + "”?"), TypeScale.Body, "Ink", false));
     Button yes = UiBuilder.Primary("restart-for-collection", Localizer.Choose("Перезапустить","Restart"), RestartForCollection);
     yes.Margin = new Thickness(12,0,8,0); row.Children.Add(yes);
     row.Children.Add(UiBuilder.Button("restart-later", Localizer.Choose("Позже","Later"), delegate { deferredNotice = pending.id; Render(false); }));
@@ -118,7 +118,7 @@ internal sealed partial class MainWindow : Window {
     ShelfSet viewed = sets.FirstOrDefault(s => s.id == shelfDetail);
     if (viewed != null) { ShelfDetails(viewed); return; }
     var cols = UiBuilder.Columns(UiBuilder.Star(1), GridLength.Auto, GridLength.Auto, GridLength.Auto);
-    var head = UiBuilder.Line(Localizer.Translate("Герои и коллекции"), 28, "Ink", FontWeights.SemiBold);
+    var head = UiBuilder.Line(Localizer.Translate("Герои и коллекции"), TypeScale.Page, "Ink", FontWeights.SemiBold);
     UiBuilder.Put(cols, head, 0, 0);
     // Column 0 holds the heading, columns 1–2 the two switches, and column 3 the arrange button.
     int c = 1;
@@ -126,7 +126,7 @@ internal sealed partial class MainWindow : Window {
       bool heroes = key == "heroes_on";
       var switchPanel = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0,0,20,0) };
       string label = heroes ? Localizer.Choose("Герои","Characters") : Localizer.Choose("Предметы","Objects");
-      var labelText = UiBuilder.Line(label, 15, "Ink", FontWeights.SemiBold); labelText.Margin = new Thickness(0,0,9,0); switchPanel.Children.Add(labelText);
+      var labelText = UiBuilder.Line(label, TypeScale.Body, "Ink", FontWeights.SemiBold); labelText.Margin = new Thickness(0,0,9,0); switchPanel.Children.Add(labelText);
       // Switches stay disabled until the engine is ready, so toggles are not sent to an engine
       // that cannot handle them.
       switchPanel.Children.Add(UiBuilder.Switch("catalog-" + key, label, (heroes ? Desk.heroesOn : Desk.itemsOn), delegate(bool value) { ShelfAction(key, "", "", value); }, engineReady));
@@ -139,14 +139,14 @@ internal sealed partial class MainWindow : Window {
     body.Children.Add(cols);
     AddWinterOffer(body);
     string catalogMessage = ShelfName("", Desk.catalogMessage);
-    if (!String.IsNullOrWhiteSpace(catalogMessage)) body.Children.Add(UiBuilder.Text(catalogMessage, 15, "Ink", false));
+    if (!String.IsNullOrWhiteSpace(catalogMessage)) body.Children.Add(UiBuilder.Text(catalogMessage, TypeScale.Body, "Ink", false));
     // An empty shelf is treated as still loading, not as "no collections"; the restart notice and
     // header are still shown above it.
-    if (sets.Length == 0) { body.Children.Add(UiBuilder.Text(Localizer.Choose("Загружаем коллекции…","Loading collections…"), 15, "Ink", false)); return; }
+    if (sets.Length == 0) { body.Children.Add(UiBuilder.Text(Localizer.Choose("Загружаем коллекции…","Loading collections…"), TypeScale.Body, "Ink", false)); return; }
     foreach (bool owned in new[] { true, false }) {
       ShelfSet[] part = sets.Where(s => s.owned == owned).ToArray();
       if (part.Length == 0) continue;
-      var sub = UiBuilder.Line(owned ? Localizer.Choose("Мои","Mine") : Localizer.Choose("Можно добавить","Available to add"), 18, "Ink", FontWeights.SemiBold);
+      var sub = UiBuilder.Line(owned ? Localizer.Choose("Мои","Mine") : Localizer.Choose("Можно добавить","Available to add"), TypeScale.Section, "Ink", FontWeights.SemiBold);
       sub.Margin = new Thickness(0,20,0,12);
       body.Children.Add(sub);
       // Сетка ровная: при узком окне тремя в ряд, иначе четырьмя; обложка 3:2, подпись под ней.
@@ -170,14 +170,14 @@ internal sealed partial class MainWindow : Window {
           pic.Children.Add(badge);
         }
         card.Children.Add(pic);
-        var title = UiBuilder.Line(ShelfName(set.id, set.title), 15, "Ink", FontWeights.SemiBold);
+        var title = UiBuilder.Line(ShelfName(set.id, set.title), TypeScale.Body, "Ink", FontWeights.SemiBold);
         // The switch is offered only for sets that are owned, installed and compatible; the others
         // cannot be turned on from the grid.
         bool installed = set.owned && set.installed && set.compatible;
         // Справа от подписи оставляем место под переключатель коллекции.
         double switchRoom = installed ? 60 : 0;
         title.Margin = new Thickness(0,9,switchRoom,1); card.Children.Add(title);
-        var status = UiBuilder.Line(ShelfStatus(set), 13, "Muted", FontWeights.Normal);
+        var status = UiBuilder.Line(ShelfStatus(set), TypeScale.Hint, "Muted", FontWeights.Normal);
         status.Margin = new Thickness(0,0,switchRoom,0); card.Children.Add(status);
         Button cardButton = UiBuilder.Bare("pack-" + set.id, card, delegate { OpenShelf(set.id); }, title.Text);
 

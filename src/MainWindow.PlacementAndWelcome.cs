@@ -300,7 +300,7 @@ internal sealed partial class MainWindow : Window {
                 message = Localizer.Choose("Нажмите «Слепить снеговика», чтобы скатать два шара.", "Choose Make a snowman to start rolling two snowballs.");
             }
             DockPanel strip = new DockPanel { LastChildFill = true, Margin = new Thickness(slim ? 14 : 24, 5, slim ? 14 : 24, 5) };
-            Button skip = UiBuilder.Link("welcome-skip", string.IsNullOrEmpty(step) ? Localizer.Choose("Закончить урок", "End lesson") : Localizer.Choose("Пропустить", "Skip"), () => WelcomeAction("skip"), 15, null);
+            Button skip = UiBuilder.Link("welcome-skip", string.IsNullOrEmpty(step) ? Localizer.Choose("Закончить урок", "End lesson") : Localizer.Choose("Пропустить", "Skip"), () => WelcomeAction("skip"), TypeScale.Body, null);
             skip.Margin = new Thickness(10, 0, 0, 0);
             DockPanel.SetDock(skip, Dock.Right);
             strip.Children.Add(skip);
@@ -309,7 +309,7 @@ internal sealed partial class MainWindow : Window {
                 DockPanel.SetDock(next, Dock.Right);
                 strip.Children.Add(next);
             }
-            TextBlock text = UiBuilder.Text(message, 15, "Ink", false);
+            TextBlock text = UiBuilder.Text(message, TypeScale.Body, "Ink", false);
             text.VerticalAlignment = VerticalAlignment.Center;
             strip.Children.Add(text);
             // Adds a star row after the strip row, turns row 1 into an auto-sized strip row, and

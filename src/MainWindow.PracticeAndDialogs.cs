@@ -19,7 +19,7 @@ namespace SyvaVel {
             bool outdoor=lesson=="shovel"||lesson=="snow";
             // An unknown lesson falls back to the first activity instead of throwing.
             var selected=Array.Find(Activities,a=>a[0]==lesson)??Activities[0];
-            var back=UiBuilder.Button("practice-back",UiBuilder.IconCaption("M15 6l-6 6l6 6","Все занятия",15,false,16,"Ink"),
+            var back=UiBuilder.Button("practice-back",UiBuilder.IconCaption(Glyphs.ChevronLeft,"Все занятия",TypeScale.Body,false,16,"Ink"),
                 ()=>{practicing=false;Render(true);},"Все занятия");
             Heading(lesson=="shovel"?"Взять лопату":selected[3],back,
                 outdoor?Localizer.Choose("Попробуйте на сугробе у нижнего края площадки.","Try the snowdrift at the bottom of the practice area."):selected[5]);
@@ -52,7 +52,7 @@ namespace SyvaVel {
             var sceneFrame=UiBuilder.Box(host,14,true,"Field");sceneFrame.Margin=new Thickness(0,16,0,0);sceneFrame.ClipToBounds=true;
             body.Children.Add(sceneFrame);
             var note=UiBuilder.Text((outdoor?"":Localizer.Translate(selected[6]))+(SimIdle&&Preferences.IdleMinutes>0?Localizer.Translate(" Сейчас показан режим простоя."):"")+Localizer.Translate(" Всё происходит только в этом окне."),
-                13,"Muted",false);
+                TypeScale.Hint,"Muted",false);
             note.Margin=new Thickness(0,10,0,0);body.Children.Add(note);draw();
             // The bird visit starts on Loaded because the scene needs a laid-out size before
             // animating.
@@ -70,7 +70,7 @@ namespace SyvaVel {
                 Width=Math.Min(width,SystemParameters.WorkArea.Width-16),
                 Height=Math.Min(height,SystemParameters.WorkArea.Height-16),
                 ShowInTaskbar=false,Background=UiBuilder.Brush("Base"),Foreground=UiBuilder.Brush("Ink"),
-                FontFamily=TypeScale.Face,FontSize=15,Icon=ArtCatalog.Get("logo"),
+                FontFamily=TypeScale.Face,FontSize=TypeScale.Body,Icon=ArtCatalog.Get("logo"),
                 UseLayoutRounding=true};
             TextOptions.SetTextFormattingMode(d,TextFormattingMode.Ideal);
             // The caption colour can only be set once the native window handle exists, which
@@ -87,9 +87,9 @@ namespace SyvaVel {
         private static void DialogHead(DockPanel body,string title,string lead) {
             var head=new StackPanel();
             DockPanel.SetDock(head,Dock.Top);
-            head.Children.Add(UiBuilder.Text(title,18,"Ink",true));
+            head.Children.Add(UiBuilder.Text(title,TypeScale.Section,"Ink",true));
             if(lead!=null){
-                var leadText=UiBuilder.Text(lead,13,"Muted",false);leadText.Margin=new Thickness(0,4,0,0);head.Children.Add(leadText);
+                var leadText=UiBuilder.Text(lead,TypeScale.Hint,"Muted",false);leadText.Margin=new Thickness(0,4,0,0);head.Children.Add(leadText);
             }
             body.Children.Add(head);
         }
@@ -113,9 +113,9 @@ namespace SyvaVel {
             Action<string,string,string,Action> row=(id,title,where,go)=>{
                 var content=UiBuilder.Columns(UiBuilder.Star(1),GridLength.Auto);
                 var text=new StackPanel{VerticalAlignment=VerticalAlignment.Center};
-                var strong=UiBuilder.Line(title,15,"Ink",FontWeights.SemiBold);strong.LineHeight=20;text.Children.Add(strong);
-                var caption=UiBuilder.Line(where,13,"Muted",FontWeights.Normal);caption.LineHeight=17;caption.Margin=new Thickness(0,1,0,0);text.Children.Add(caption);
-                UiBuilder.Put(content,text,0,0);UiBuilder.Put(content,UiBuilder.Glyph("M9 6l6 6l-6 6",16,"Muted",2.5,false),1,0);
+                var strong=UiBuilder.Line(title,TypeScale.Body,"Ink",FontWeights.SemiBold);strong.LineHeight=20;text.Children.Add(strong);
+                var caption=UiBuilder.Line(where,TypeScale.Hint,"Muted",FontWeights.Normal);caption.LineHeight=17;caption.Margin=new Thickness(0,1,0,0);text.Children.Add(caption);
+                UiBuilder.Put(content,text,0,0);UiBuilder.Put(content,UiBuilder.Glyph(Glyphs.ChevronRight,16,"Muted",2.5,false),1,0);
                 // Each row closes the help dialog before navigating, so the highlighted target is
                 // not covered by the modal window.
                 var b=UiBuilder.Bare("help-"+id,content,()=>{d.Close();go();},Localizer.Translate(title)+". "+Localizer.Translate(where));
@@ -162,9 +162,9 @@ namespace SyvaVel {
             var d=StudioDialog("О программе",440,330,out body);
             var header=UiBuilder.Columns(GridLength.Auto,UiBuilder.Star(1));DockPanel.SetDock(header,Dock.Top);
             UiBuilder.Put(header,UiBuilder.Image("logo",56,56),0,0);
-            var identity=UiBuilder.Label("Dralavex",Localizer.Translate("Версия ")+"1.1.2",15,13);identity.Margin=new Thickness(14,0,0,0);UiBuilder.Put(header,identity,1,0);
+            var identity=UiBuilder.Label("Dralavex",Localizer.Translate("Версия ")+Entry.Version,TypeScale.Body,TypeScale.Hint);identity.Margin=new Thickness(14,0,0,0);UiBuilder.Put(header,identity,1,0);
             body.Children.Add(header);DialogClose(body,d);
-            var text=UiBuilder.Text("Сезонные эффекты для рабочего стола Windows.\n\nШрифт Manrope — SIL Open Font License 1.1.\nИллюстрации и герои — Dralavex.",15,"Muted",false);
+            var text=UiBuilder.Text("Сезонные эффекты для рабочего стола Windows.\n\nШрифт Manrope — SIL Open Font License 1.1.\nИллюстрации и герои — Dralavex.",TypeScale.Body,"Muted",false);
             text.Margin=new Thickness(0,18,0,0);text.VerticalAlignment=VerticalAlignment.Top;body.Children.Add(text);
             d.ShowDialog();
         }
@@ -189,9 +189,9 @@ namespace SyvaVel {
                 // the search button.
                 if(cityQuery.Length<2)return;
                 cityMatches.Children.Clear();lastCities=null;
-                cityMatches.Children.Add(UiBuilder.Text("Ищем город…",13,"Muted",false));
+                cityMatches.Children.Add(UiBuilder.Text("Ищем город…",TypeScale.Hint,"Muted",false));
                 if(bridge!=null)bridge.Send(new SearchMessage<string,string>("search",cityQuery));
-                else {cityMatches.Children.Clear();cityMatches.Children.Add(UiBuilder.Text("Поиск города работает в полной сборке с движком.",13,"Muted",false));}
+                else {cityMatches.Children.Clear();cityMatches.Children.Add(UiBuilder.Text("Поиск города работает в полной сборке с движком.",TypeScale.Hint,"Muted",false));}
             };
             var submit=UiBuilder.Primary("city-search","Найти",find);submit.IsEnabled=false;UiBuilder.Put(row,submit,2,0);
             field.TextChanged+=(sender,e)=>{
@@ -221,7 +221,7 @@ namespace SyvaVel {
                     cityDialog.Close();});
                 b.HorizontalContentAlignment=HorizontalAlignment.Left;b.FontWeight=FontWeights.Medium;b.Margin=new Thickness(0,0,0,6);cityMatches.Children.Add(b);}
             if(state.cities.Length==0)
-                cityMatches.Children.Add(UiBuilder.Text(state.citySearching?"Ищем город…":string.IsNullOrWhiteSpace(state.message)?"Город не найден. Проверьте название.":state.message,13,"Muted",false));
+                cityMatches.Children.Add(UiBuilder.Text(state.citySearching?"Ищем город…":string.IsNullOrWhiteSpace(state.message)?"Город не найден. Проверьте название.":state.message,TypeScale.Hint,"Muted",false));
         }
 
         internal bool ProgramAllowed(string key) {
@@ -282,10 +282,10 @@ namespace SyvaVel {
                 var header=string.Format(Localizer.Choose("Служебные окна · {0} — прозрачные оверлеи не украшаются",
                     "Service windows · {0} — transparent overlays are excluded"),serviceCount);
                 var content=new StackPanel{Orientation=Orientation.Horizontal};
-                serviceChevron=UiBuilder.Glyph("M9 6l6 6l-6 6",13,"Muted",2);serviceChevron.Margin=new Thickness(0,0,16,0);
+                serviceChevron=UiBuilder.Glyph(Glyphs.ChevronRight,13,"Muted",2);serviceChevron.Margin=new Thickness(0,0,16,0);
                 serviceChevron.RenderTransformOrigin=new Point(.5,.5);
                 content.Children.Add(serviceChevron);
-                content.Children.Add(UiBuilder.Line(header,13,"Muted",FontWeights.Normal));
+                content.Children.Add(UiBuilder.Line(header,TypeScale.Hint,"Muted",FontWeights.Normal));
                 var button=UiBuilder.Bare("service-windows",content,ToggleServicesExpanded,header);
                 button.HorizontalContentAlignment=HorizontalAlignment.Left;
                 serviceHeader=UiBuilder.Row(button,false,44);serviceHeader.Padding=new Thickness(16,0,16,0);

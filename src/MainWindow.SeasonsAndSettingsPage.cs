@@ -39,13 +39,13 @@ namespace SyvaVel {
         UiBuilder.Put(row, power, 0);
       }
       var copy = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
-      var line = UiBuilder.Line(followState, 18, "Ink", FontWeights.SemiBold);
+      var line = UiBuilder.Line(followState, TypeScale.Section, "Ink", FontWeights.SemiBold);
       line.LineHeight = 24;
       copy.Children.Add(line);
       string sceneLine = engineMissing
         ? Localizer.Translate("Рядом с программой нет движка эффектов. В окне всё работает.")
         : SceneSummary;
-      var sub = UiBuilder.Tag(UiBuilder.Line("", 13, "Muted"), "scene-summary", sceneLine);
+      var sub = UiBuilder.Tag(UiBuilder.Line("", TypeScale.Hint, "Muted"), "scene-summary", sceneLine);
       sub.LineHeight = 18; sub.Margin = new Thickness(0, 2, 0, 0);
       sub.ToolTip = sceneLine;
       sub.Inlines.Add(new Run(sceneLine));
@@ -64,7 +64,7 @@ namespace SyvaVel {
       if (Desk.askCity) {
         var cityLink = UiBuilder.Link("intro-city",
           Localizer.Choose("Выбрать город для погоды", "Choose your weather city"),
-          () => PickCity(), 15, null);
+          () => PickCity(), TypeScale.Body, null);
         cityLink.HorizontalAlignment = HorizontalAlignment.Left;
         copy.Children.Add(cityLink);
       }
@@ -75,7 +75,7 @@ namespace SyvaVel {
                            : Localizer.Translate("По календарю"),
           delegate {
             Preferences.ManualHoliday = ""; Preferences.HolidayWeather = false; Preferences.Holiday = 0; Persist();
-          }, 15, null);
+          }, TypeScale.Body, null);
         restore.HorizontalAlignment = HorizontalAlignment.Left;
         copy.Children.Add(restore);
       }
@@ -105,7 +105,7 @@ namespace SyvaVel {
       switcher.Padding = new Thickness(3);
       actions.Children.Add(switcher);
       var feature = UiBuilder.Button("find-feature", UiBuilder.Glyph(
-        "M12 3a9 9 0 1 0 0.01 0Z M9.6 9.3a2.5 2.5 0 0 1 4.8 0.9c0 1.7 -2.4 2.2 -2.4 3.6 M12 17.2h0.01",
+        Glyphs.Help,
         20, "Ink", 2), ShowHelp, "Где что найти?");
       feature.Style = (Style)Application.Current.FindResource("IconButton");
       feature.ToolTip = Localizer.Translate("Где что найти?");
@@ -144,9 +144,9 @@ namespace SyvaVel {
       string state = Desk.holidayMode == "manual" ? "Вкл."
         : Desk.holidayMode == "calendar" ? "По календарю" : (Preferences.Holiday == 2 ? "Выкл." : "Вкл.");
       var shown = new StackPanel { Orientation = Orientation.Horizontal };
-      shown.Children.Add(UiBuilder.Line(slim ? "Праздник" : Localizer.Translate("Праздник · ") + Localizer.Translate(state), 13,
+      shown.Children.Add(UiBuilder.Line(slim ? "Праздник" : Localizer.Translate("Праздник · ") + Localizer.Translate(state), TypeScale.Hint,
         (Preferences.Festive || !slim) ? "Ink" : "Muted", FontWeights.SemiBold));
-      var chev = UiBuilder.Glyph("M6 9l6 6l6 -6", 12, "Ink", 2.5);
+      var chev = UiBuilder.Glyph(Glyphs.ChevronDown, 12, "Ink", 2.5);
       chev.Margin = new Thickness(6, 0, 0, 0);
       shown.Children.Add(chev);
       pick.Content = shown;
@@ -226,10 +226,10 @@ namespace SyvaVel {
           CornerRadius = new CornerRadius(18), Margin = new Thickness(-4),
           IsHitTestVisible = false });
         var stamp = new StackPanel { Orientation = Orientation.Horizontal };
-        var mark = UiBuilder.Glyph("M5 12.5l4.5 4.5l9.5 -9.5", 14, "AccentInk", 3);
+        var mark = UiBuilder.Glyph(Glyphs.Check, 14, "AccentInk", 3);
         mark.Margin = new Thickness(0, 0, 5, 0);
         stamp.Children.Add(mark);
-        stamp.Children.Add(UiBuilder.Line("Выбрана", 13, "AccentInk", FontWeights.Bold));
+        stamp.Children.Add(UiBuilder.Line("Выбрана", TypeScale.Hint, "AccentInk", FontWeights.Bold));
         card.Children.Add(new Border { Child = stamp, Height = 26,
           Padding = new Thickness(8, 0, 10, 0), CornerRadius = new CornerRadius(13),
           Background = UiBuilder.Brush("Accent"), HorizontalAlignment = HorizontalAlignment.Left,
@@ -287,7 +287,7 @@ namespace SyvaVel {
         var label = new StackPanel { Orientation = Orientation.Horizontal, Height = 32,
           Margin = new Thickness(0, 0, 0, 10) };
         label.Children.Add(UiBuilder.Image(s[2], 32, 32));
-        var title = UiBuilder.Line(s[1], 18, "Ink", FontWeights.SemiBold);
+        var title = UiBuilder.Line(s[1], TypeScale.Section, "Ink", FontWeights.SemiBold);
         title.Margin = new Thickness(10, 0, 0, 0);
         label.Children.Add(title);
         wrap.Children.Add(label);
@@ -340,7 +340,7 @@ namespace SyvaVel {
       var item = new Grid();
       var content = new StackPanel { Orientation = Orientation.Horizontal };
       content.Children.Add(UiBuilder.Image(icon, 28, 28));
-      var caption = UiBuilder.Line(label, 15, "Muted", FontWeights.Medium);
+      var caption = UiBuilder.Line(label, TypeScale.Body, "Muted", FontWeights.Medium);
       caption.Margin = new Thickness(10, 0, 0, 0);
       content.Children.Add(caption);
       var button = UiBuilder.Bare("toc-" + key, content, () => ScrollToSection(key), label);

@@ -16,7 +16,7 @@ namespace SyvaVel {
             // Ranges of up to 30 step by 1 on page keys, while larger ranges step by 5.
             var slider = UiBuilder.Tag(new Slider { Minimum = min, Maximum = max, Value = value, TickFrequency = 1, IsSnapToTickEnabled = true, SmallChange = 1, LargeChange = max <= 30 ? 1 : 5, Width = double.NaN, VerticalAlignment = VerticalAlignment.Center, Style = (Style)Application.Current.FindResource("Level"), IsEnabled = enabled }, id, label);
             UiBuilder.Put(grid, slider, 1);
-            var shown = UiBuilder.Line(value + suffix, 15, "Ink"); shown.HorizontalAlignment = HorizontalAlignment.Center;
+            var shown = UiBuilder.Line(value + suffix, TypeScale.Body, "Ink"); shown.HorizontalAlignment = HorizontalAlignment.Center;
             var badge = UiBuilder.Box(shown, 6, true, "Field"); badge.Height = 32; badge.VerticalAlignment = VerticalAlignment.Center;
             UiBuilder.Put(grid, badge, 3);
             if (trailing != null) { trailing.HorizontalAlignment = HorizontalAlignment.Right; trailing.VerticalAlignment = VerticalAlignment.Center; UiBuilder.Put(grid, trailing, 5); }
@@ -28,8 +28,8 @@ namespace SyvaVel {
             return AddRow(rows, grid, 64, sub);
         }
         Button DropButton(string id, string text, Action action, string label) {
-            var grid = UiBuilder.Columns(UiBuilder.Star(1), GridLength.Auto); UiBuilder.Put(grid, UiBuilder.Line(text, 15, "Ink", FontWeights.Medium), 0);
-            var chevron = UiBuilder.Glyph("M6 9l6 6l6 -6", 14, "Muted", 2.5, false); chevron.Margin = new Thickness(12, 0, 0, 0); UiBuilder.Put(grid, chevron, 1);
+            var grid = UiBuilder.Columns(UiBuilder.Star(1), GridLength.Auto); UiBuilder.Put(grid, UiBuilder.Line(text, TypeScale.Body, "Ink", FontWeights.Medium), 0);
+            var chevron = UiBuilder.Glyph(Glyphs.ChevronDown, 14, "Muted", 2.5, false); chevron.Margin = new Thickness(12, 0, 0, 0); UiBuilder.Put(grid, chevron, 1);
             var b = UiBuilder.Button(id, grid, action, label); b.MinWidth = 210; b.HorizontalContentAlignment = HorizontalAlignment.Stretch;
             b.Padding = new Thickness(14, 0, 12, 0); b.FontWeight = FontWeights.Medium; return b;
         }
@@ -48,7 +48,7 @@ namespace SyvaVel {
             SettingRow(rows, calendarLabel, null, UiBuilder.Choice("calendar-country", calendarLabel, items, countries.FindIndex(c => c.TwoLetterISORegionName == Preferences.CalendarCountry) + 1, index => { Preferences.CalendarCountry = index > 0 ? countries[index - 1].TwoLetterISORegionName : ""; Persist(); }, 210));
             SettingRow(rows, "Город", "По нему выбирается сезон и считается время праздников", DropButton("city", ShortCity(), PickCity, Localizer.Translate("Город: ") + Localizer.City(Preferences.CityLabel)));
             string holiday = HolidayStatus;
-            SettingRow(rows, "Сезон и праздник", ModeStatus + " · " + Localizer.Translate(Preferences.EffectiveName) + " · " + Localizer.Translate(holiday), UiBuilder.Link("edit-season-mode", "Изменить на «Сезонах»", () => OpenSeasonControl("season-mode"), 15, Localizer.Translate("Сезон и праздник: ") + Localizer.Translate("Изменить на «Сезонах»")));
+            SettingRow(rows, "Сезон и праздник", ModeStatus + " · " + Localizer.Translate(Preferences.EffectiveName) + " · " + Localizer.Translate(holiday), UiBuilder.Link("edit-season-mode", "Изменить на «Сезонах»", () => OpenSeasonControl("season-mode"), TypeScale.Body, Localizer.Translate("Сезон и праздник: ") + Localizer.Translate("Изменить на «Сезонах»")));
         }
         void WindowSettings(StackPanel rows) {
             string quickLabel = Localizer.Choose("Кнопки в углу экрана", "Buttons in the screen corner");
@@ -57,7 +57,7 @@ namespace SyvaVel {
             var search = new StackPanel { Orientation = Orientation.Horizontal };
             var field = new Grid { Width = slim ? 170 : 220 };
             var programs = UiBuilder.Input("app-search", "Найти приложение", slim ? "Поиск" : "Найти приложение"); programs.Padding = new Thickness(34, 0, 12, 0); field.Children.Add(programs);
-            var lens = UiBuilder.Glyph("M10.5 4a6.5 6.5 0 1 0 0.01 0Z M20 20l-4.5 -4.5", 16, "Muted", 2, false); lens.HorizontalAlignment = HorizontalAlignment.Left; lens.Margin = new Thickness(11, 0, 0, 0); field.Children.Add(lens);
+            var lens = UiBuilder.Glyph(Glyphs.Search, 16, "Muted", 2, false); lens.HorizontalAlignment = HorizontalAlignment.Left; lens.Margin = new Thickness(11, 0, 0, 0); field.Children.Add(lens);
             search.Children.Add(field);
             var add = UiBuilder.Button("add-program", "Добавить…", AddProgram, "Добавить приложение"); add.Margin = new Thickness(16, 0, 0, 0); search.Children.Add(add);
             SettingRow(rows, "Какие окна украшать", Preferences.WindowMode == 0 ? "Список обновляется сам. Выключенные — вверху" : "Сейчас эффекты только на рабочем столе", search);
@@ -88,7 +88,7 @@ namespace SyvaVel {
             // step is committed right away, and the key is marked handled so the caret does not
             // move.
             box.LostKeyboardFocus += delegate { commit(); }; box.PreviewKeyDown += (s, e) => { if (e.Key == Key.Return) { commit(); e.Handled = true; } else if (e.Key == Key.Up || e.Key == Key.Down) { int v; int.TryParse(box.Text, out v); box.Text = Math.Max(1, Math.Min(30, v + (e.Key == Key.Up ? 1 : -1))).ToString(); commit(); e.Handled = true; } };
-            minutes.Children.Add(box); var unit = UiBuilder.Line("мин", 15, "Muted", FontWeights.Normal); unit.Margin = new Thickness(8, 0, 0, 0); minutes.Children.Add(unit);
+            minutes.Children.Add(box); var unit = UiBuilder.Line("мин", TypeScale.Body, "Muted", FontWeights.Normal); unit.Margin = new Thickness(8, 0, 0, 0); minutes.Children.Add(unit);
             SettingRow(rows, "Через", "Без мыши и клавиатуры", minutes, true);
             Range(rows, "idle-level", "Плотность при простое", null, Preferences.Idle, 100, " %", v => Preferences.Idle = v, true, Look("check-idle", () => { SimIdle = true; Practice(LessonFor("tool")); Notice("Показан режим простоя."); }), true);
         }
@@ -113,7 +113,7 @@ namespace SyvaVel {
             Range(rows, "tools-level", "Уборка", "Лопата, снежки и уборочная машина", Preferences.Tools, 100, " %", v => { Preferences.Tools = v; samples.Stop(); }, Preferences.Sound, Listen("tools", "Уборка"));
         }
         Button Listen(string channel, string title) {
-            var b = UiBuilder.Button("listen-" + channel, UiBuilder.Glyph("M7 4.5v15l12.5 -7.5z", 14, "Ink", 0, true), () => Audition(channel, true), Localizer.Translate("Прослушать: ") + Localizer.Translate(title));
+            var b = UiBuilder.Button("listen-" + channel, UiBuilder.Glyph(Glyphs.Play, 14, "Ink", 0, true), () => Audition(channel, true), Localizer.Translate("Прослушать: ") + Localizer.Translate(title));
             b.ToolTip = Localizer.Translate(Preferences.Sound ? "Прослушать" : "Включите звук, чтобы послушать");
             // Without this, a disabled button shows no tooltip, and the hint that explains why it
             // is disabled would never appear.
@@ -134,11 +134,11 @@ namespace SyvaVel {
             // only during a running update.
             var update = UiBuilder.Button("check-updates", UpdateButtonText(Desk.services), CheckUpdates); update.IsEnabled = Desk.services == null || !Desk.services.updateBusy;
             SettingRow(rows, "Обновления", UpdateChannelLabel(), update, false, "icon-updates");
-            var details = UiBuilder.Tag(UiBuilder.Text(UpdateDetails(Desk.services), 15, "Ink", false), "update-details", Localizer.Choose("Сведения об обновлении", "Update details"));
+            var details = UiBuilder.Tag(UiBuilder.Text(UpdateDetails(Desk.services), TypeScale.Body, "Ink", false), "update-details", Localizer.Choose("Сведения об обновлении", "Update details"));
             // The details text is collapsed when it is empty, so it leaves no gap.
             details.Margin = new Thickness(18, 4, 18, 10); details.Visibility = details.Text.Length == 0 ? Visibility.Collapsed : Visibility.Visible; rows.Children.Add(details);
             SettingRow(rows, "Поддержка", "Вопрос, ошибка или идея", UiBuilder.Button("support-write", "Написать ↗", ShowSupport), false, "icon-support");
-            SettingRow(rows, "О программе", "Dralavex 1.1.2" + Localizer.Translate(" · авторы и лицензии"), UiBuilder.Button("about", "Открыть", ShowAbout), false, "logo");
+            SettingRow(rows, "О программе", "Dralavex " + Entry.Version + Localizer.Translate(" · авторы и лицензии"), UiBuilder.Button("about", "Открыть", ShowAbout), false, "logo");
         }
         static string[] HeroRow(string key) { return Array.Find(Heroes, x => x[0] == key); }
         static HeroSet SetOf(string hero) { return Array.Find(HeroSets, s => Array.IndexOf(s.Heroes, hero) >= 0); }
@@ -180,7 +180,7 @@ namespace SyvaVel {
         FrameworkElement EmptyShelf() {
             var inner = new StackPanel { Margin = new Thickness(0, 8, 0, 0) };
             string text = GalleryTab == "mine" ? "Пока нет купленных коллекций." : GalleryTab == "holidays" ? "Праздников пока нет." : "Для этого сезона героев пока нет. Сезонные эффекты работают и без них.";
-            inner.Children.Add(UiBuilder.Text(text, 15, "Muted", false));
+            inner.Children.Add(UiBuilder.Text(text, TypeScale.Body, "Muted", false));
             var reset = UiBuilder.Button("filter-reset", "Показать всё", () => { GalleryTab = "all"; Render(true); });
             reset.HorizontalAlignment = HorizontalAlignment.Left; reset.Margin = new Thickness(0, 12, 0, 0); inner.Children.Add(reset);
             return UiBuilder.Box(new Border { Child = inner, Padding = new Thickness(20) }, 14, true, "Surface");
@@ -199,8 +199,8 @@ namespace SyvaVel {
         string HolidayState(HolidayInfo h) { if (HolidayOn(h)) return "Праздник включён"; if (Preferences.Holiday == 2) return "Праздник выключен"; return Preferences.Holiday == 0 ? "По календарю · сейчас не время" : "Включится зимой"; }
         FrameworkElement HeroSection(HeroSet set) {
             var panel = new StackPanel();
-            if (set.Kind == "holiday") { var h = HolidayOf(set); panel.Children.Add(SectionHead(set.Title, UiBuilder.Pill(HolidayState(h), HolidayOn(h)), UiBuilder.Link("holiday-apply", "Изменить на «Сезонах»", () => OpenSeasonControl("home-holiday"), 13, Localizer.Translate("Праздник: ") + Localizer.Translate("Изменить на «Сезонах»")))); }
-            else panel.Children.Add(SectionHead(set.Title, UiBuilder.Pill("В базовой Dralavex", false), UiBuilder.Line(set.Heroes.Length + " " + Plural(set.Heroes.Length, "герой", "героя", "героев"), 13, "Muted", FontWeights.Normal)));
+            if (set.Kind == "holiday") { var h = HolidayOf(set); panel.Children.Add(SectionHead(set.Title, UiBuilder.Pill(HolidayState(h), HolidayOn(h)), UiBuilder.Link("holiday-apply", "Изменить на «Сезонах»", () => OpenSeasonControl("home-holiday"), TypeScale.Hint, Localizer.Translate("Праздник: ") + Localizer.Translate("Изменить на «Сезонах»")))); }
+            else panel.Children.Add(SectionHead(set.Title, UiBuilder.Pill("В базовой Dralavex", false), UiBuilder.Line(set.Heroes.Length + " " + Plural(set.Heroes.Length, "герой", "героя", "героев"), TypeScale.Hint, "Muted", FontWeights.Normal)));
             var grid = HeroGrid(set); grid.Margin = new Thickness(0, 10, 0, 0); panel.Children.Add(grid);
             return panel;
         }

@@ -14,16 +14,16 @@ using System.Windows.Media.Effects;
 namespace SyvaVel {
 internal sealed partial class MainWindow : Window {
  void ShelfDetails(ShelfSet set){
-  Button back=UiBuilder.Link("catalog-back","‹  "+Localizer.Translate("Герои и коллекции"),()=>OpenShelf(null),15);
+  Button back=UiBuilder.Link("catalog-back","‹  "+Localizer.Translate("Герои и коллекции"),()=>OpenShelf(null),TypeScale.Body);
   back.HorizontalAlignment=HorizontalAlignment.Left;body.Children.Add(back);
   var cover=ShelfCover(set,240,160);
   var columns=UiBuilder.Columns(UiBuilder.Px(240),UiBuilder.Px(24),UiBuilder.Star(1));columns.Margin=new Thickness(0,12,0,14);UiBuilder.Put(columns,cover,0,0);
   var detailsPanel=new DockPanel();var text=new StackPanel();string localizedTitle=ShelfName(set.id,set.title);
-  text.Children.Add(UiBuilder.Line(localizedTitle,28,"Ink",FontWeights.SemiBold));
+  text.Children.Add(UiBuilder.Line(localizedTitle,TypeScale.Page,"Ink",FontWeights.SemiBold));
   string detail=ShelfName("",set.description);
   if(set.id=="base")detail=Localizer.Choose("Герои появляются в свой сезон. Выберите «Круглый год», чтобы любимый герой приходил в любое время.","Characters visit in their own seasons. Choose “Year-round” to welcome a favorite any time.");
   if(set.id=="new-year")detail=Localizer.Choose("Гирлянды, ёлка, свечи и три гостя.","Garlands, a tree, candles and three visitors.");
-  text.Children.Add(UiBuilder.Text(detail,15,"Ink",false));DockPanel.SetDock(text,Dock.Top);detailsPanel.Children.Add(text);
+  text.Children.Add(UiBuilder.Text(detail,TypeScale.Body,"Ink",false));DockPanel.SetDock(text,Dock.Top);detailsPanel.Children.Add(text);
   var buttons=new WrapPanel{VerticalAlignment=VerticalAlignment.Bottom};detailsPanel.Children.Add(buttons);UiBuilder.Put(columns,detailsPanel,2,0);
   body.Children.Add(columns);
   // Branch order matters. Owned and installed sets get management controls, and an incompatible
@@ -36,7 +36,7 @@ internal sealed partial class MainWindow : Window {
    if(set.holiday){buttons.Children.Add(HolidayModes(set));if(set.id=="new-year")AddWinterOffer(buttons);}
    else{
     buttons.Children.Add(UiBuilder.Switch("set-enabled",localizedTitle,set.enabled,v=>ShelfAction("pack",set.id,"",v),true));
-    var state=UiBuilder.Text(set.enabled?Localizer.Choose("Включена","On"):Localizer.Choose("Выключена","Off"),15,"Ink",false);
+    var state=UiBuilder.Text(set.enabled?Localizer.Choose("Включена","On"):Localizer.Choose("Выключена","Off"),TypeScale.Body,"Ink",false);
     state.Margin=new Thickness(8,8,16,0);buttons.Children.Add(state);
    }
    if(set.items!=null&&set.items.Length>0)buttons.Children.Add(UiBuilder.Button("set-arrange",Localizer.Choose("Расставить предметы","Arrange objects"),BeginArrangement));
@@ -61,15 +61,15 @@ internal sealed partial class MainWindow : Window {
     buttons.Children.Add(more);
    }
   } else if(!set.compatible){buttons.Children.Add(UiBuilder.Button("set-update",Localizer.Choose("Нужна Dralavex ","Requires Dralavex ")+set.minimum,()=>OpenSettings("app")));}
-  else if(set.owned){bool running=set.download=="downloading"||set.download=="queued"||set.download=="removing";bool failed=set.download=="disk_full"||set.download=="connection_error"||set.download=="invalid_package";Button download=UiBuilder.Primary("set-download",running?ShelfStatus(set):failed?Localizer.Choose("Повторить","Retry"):Localizer.Choose("Скачать","Download"),()=>{ if(bridge!=null)bridge.Send(new BridgeCommand<string,string>("download",set.id)); });download.IsEnabled=!running;buttons.Children.Add(download);if(failed)buttons.Children.Add(UiBuilder.Text(ShelfStatus(set),15,"Ink",false));}
+  else if(set.owned){bool running=set.download=="downloading"||set.download=="queued"||set.download=="removing";bool failed=set.download=="disk_full"||set.download=="connection_error"||set.download=="invalid_package";Button download=UiBuilder.Primary("set-download",running?ShelfStatus(set):failed?Localizer.Choose("Повторить","Retry"):Localizer.Choose("Скачать","Download"),()=>{ if(bridge!=null)bridge.Send(new BridgeCommand<string,string>("download",set.id)); });download.IsEnabled=!running;buttons.Children.Add(download);if(failed)buttons.Children.Add(UiBuilder.Text(ShelfStatus(set),TypeScale.Body,"Ink",false));}
   else {
    // Buy and gift appear only when the set is listed, not sold out, available and priced.
    // Otherwise the status text takes their place.
    if(set.listed&&set.stock!="sold_out"&&set.available&&set.price.HasValue){
-    if(set.ownerFreeUntil>0)text.Children.Add(UiBuilder.Text(OwnerOffer(set),13,"Muted",false));
+    if(set.ownerFreeUntil>0)text.Children.Add(UiBuilder.Text(OwnerOffer(set),TypeScale.Hint,"Muted",false));
     buttons.Children.Add(UiBuilder.Primary("set-buy",set.price.Value==0&&set.price.HasValue?Localizer.Choose("Получить","Get"):Localizer.Choose("Купить за ","Buy for ")+Rubles(set.price.Value),()=>BuySet(set,false)));
     buttons.Children.Add(UiBuilder.Button("set-gift",Localizer.Choose("Подарить","Give as a gift"),()=>BuySet(set,true)));
-   }else buttons.Children.Add(UiBuilder.Text(ShelfStatus(set),15,"Ink",false));
+   }else buttons.Children.Add(UiBuilder.Text(ShelfStatus(set),TypeScale.Body,"Ink",false));
   }
   // Keys that belong to any group appear only in their group section and are left out of the
   // character, tool and sky lists below.
@@ -93,11 +93,11 @@ internal sealed partial class MainWindow : Window {
    bool brew=g.interaction=="brew";
    string title=brew?Localizer.Choose("Цвет зелья","Potion color"):ShelfName(g.id,g.title);
    string note=brew?Localizer.Choose("В режиме «Случайно» зелье само меняет цвет. Нажмите на котёл, чтобы ускорить смену.","In Random mode the potion changes color as it brews. Click the cauldron for an immediate change."):null;
-   Button off=set.owned?UiBuilder.Link("group-off-"+g.id,picked=="off"?Localizer.Choose("Выключено","Off"):Localizer.Choose("Выключить","Turn off"),()=>ShelfAction("group",set.id,g.id,"off"),15):null;
+   Button off=set.owned?UiBuilder.Link("group-off-"+g.id,picked=="off"?Localizer.Choose("Выключено","Off"):Localizer.Choose("Выключить","Turn off"),()=>ShelfAction("group",set.id,g.id,"off"),TypeScale.Body):null;
    if(off!=null)off.IsEnabled=picked!="off";
    ShelfSection(cards,title+(set.owned?"":Localizer.Choose(" · один на выбор"," · choose one")),options,note,off);
   }
-  if(set.owned&&!Desk.heroesOn&&(set.members??new string[0]).Length>0)body.Children.Add(UiBuilder.Link("enable-guests",Localizer.Choose("Герои выключены · Включить","Characters are off · Enable"),()=>ShelfAction("heroes_on","","",true),15));
+  if(set.owned&&!Desk.heroesOn&&(set.members??new string[0]).Length>0)body.Children.Add(UiBuilder.Link("enable-guests",Localizer.Choose("Герои выключены · Включить","Characters are off · Enable"),()=>ShelfAction("heroes_on","","",true),TypeScale.Body));
   foreach(string[] kind in new[]{set.members,set.tools}) if(kind!=null){
    var choices=new List<UIElement>();
    // The toy-garage set never shows its toy-shovel as a tool card.
@@ -123,7 +123,7 @@ internal sealed partial class MainWindow : Window {
   ShelfSection(cards,Localizer.Choose("На окнах и в небе","On windows and in the sky"),sky);
   // The localized text list is a fallback, used only when no section was added to the cards panel.
   // The language is picked as "en" or "ru".
-  if(cards.Children.Count==0&&set.contents!=null&&set.contents.TryGetValue(Localizer.English?"en":"ru",out var lines))foreach(string line in lines)body.Children.Add(UiBuilder.Text(line,15,"Ink",false));
+  if(cards.Children.Count==0&&set.contents!=null&&set.contents.TryGetValue(Localizer.English?"en":"ru",out var lines))foreach(string line in lines)body.Children.Add(UiBuilder.Text(line,TypeScale.Body,"Ink",false));
  }
  /// <summary>
  /// Plain on/off maps onto holiday modes: on is 1 ("Show now") and off is 2. Calendar mode is never
@@ -142,7 +142,7 @@ internal sealed partial class MainWindow : Window {
   // The winter link shows only when New Year is both the active holiday and the manual pick,
   // holiday weather is not yet on, and the effective season is not already winter.
   if(Desk.activeHoliday!="new-year"||Preferences.ManualHoliday!="new-year"||Preferences.HolidayWeather||Preferences.EffectiveSeason=="winter")return;
-  var winter=UiBuilder.Link("offer-winter",Localizer.Choose("Включить зиму","Switch to winter"),()=>{Preferences.HolidayWeather=true;Persist();},15);
+  var winter=UiBuilder.Link("offer-winter",Localizer.Choose("Включить зиму","Switch to winter"),()=>{Preferences.HolidayWeather=true;Persist();},TypeScale.Body);
   winter.HorizontalAlignment=HorizontalAlignment.Left;panel.Children.Add(winter);
  }
  FrameworkElement HolidayModes(ShelfSet set){
@@ -189,7 +189,7 @@ internal sealed partial class MainWindow : Window {
   if(set.heroSeasons!=null&&set.heroSeasons.TryGetValue(key,out var seasonKeys)){
    // Season keys not found in Profile.Seasons are dropped from the note rather than shown raw.
    var seasons=seasonKeys.Select(s=>Array.IndexOf(Profile.Seasons,s)).Where(i=>i>=0).Select(i=>Localizer.Translate(Profile.SeasonNames[i]));
-   var note=UiBuilder.Line(string.Join(" · ",seasons),13,"Muted",FontWeights.Normal);note.TextAlignment=TextAlignment.Center;stack.Children.Add(note);
+   var note=UiBuilder.Line(string.Join(" · ",seasons),TypeScale.Hint,"Muted",FontWeights.Normal);note.TextAlignment=TextAlignment.Center;stack.Children.Add(note);
   }
   // An unknown mode string gives index -1, which is clamped to 0 ("By season").
   var choice=UiBuilder.Choice("member-"+key,MemberName(set,key),labels,Math.Max(0,Array.IndexOf(modes,mode)),i=>ShelfAction("baseHeroMode",set.id,key,modes[i]));

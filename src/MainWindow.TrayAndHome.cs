@@ -26,7 +26,7 @@ namespace SyvaVel
             bool update = Desk.services != null && Desk.services.channel != "msstore" && Desk.services.channel != "store" &&
                 (Desk.services.updateStatus == "available" || Desk.services.updateStatus == "ready");
             bool news = key == "library" && Desk.catalogNew;
-            var caption = UiBuilder.Line(label, 15, news ? "Accent" : on ? "Ink" : "Muted", on ? FontWeights.SemiBold : FontWeights.Medium);
+            var caption = UiBuilder.Line(label, TypeScale.Body, news ? "Accent" : on ? "Ink" : "Muted", on ? FontWeights.SemiBold : FontWeights.Medium);
             var content = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
             content.Children.Add(caption);
             // The library shows a gift badge and settings shows an update badge. Update badges are
@@ -70,13 +70,13 @@ namespace SyvaVel
         private void Heading(string title, FrameworkElement action = null, string subtitle = null)
         {
             Grid row = UiBuilder.Columns(UiBuilder.Star(1), GridLength.Auto);
-            TextBlock heading = UiBuilder.Text(title, 28, "Ink", true); heading.Height = 36;
+            TextBlock heading = UiBuilder.Text(title, TypeScale.Page, "Ink", true); heading.Height = 36;
             UiBuilder.Put(row, heading, 0, 0);
             if (action != null) { action.VerticalAlignment = VerticalAlignment.Center; UiBuilder.Put(row, action, 1, 0); }
             body.Children.Add(row);
             if (subtitle != null)
             {
-                TextBlock sub = UiBuilder.Text(subtitle, 15, "Muted", false);
+                TextBlock sub = UiBuilder.Text(subtitle, TypeScale.Body, "Muted", false);
                 sub.Margin = new Thickness(0, 6, 0, 0);
                 body.Children.Add(sub);
             }
@@ -86,7 +86,7 @@ namespace SyvaVel
         {
             Grid head = UiBuilder.Columns(GridLength.Auto, GridLength.Auto, UiBuilder.Star(1), GridLength.Auto);
             head.Height = 28;
-            UiBuilder.Put(head, UiBuilder.Line(title, 18, "Ink", FontWeights.SemiBold), 0, 0);
+            UiBuilder.Put(head, UiBuilder.Line(title, TypeScale.Section, "Ink", FontWeights.SemiBold), 0, 0);
             if (tag != null) { tag.Margin = new Thickness(10, 0, 0, 0); UiBuilder.Put(head, tag, 1, 0); }
             if (right != null) { right.VerticalAlignment = VerticalAlignment.Center; UiBuilder.Put(head, right, 3, 0); }
             return head;
@@ -366,7 +366,7 @@ namespace SyvaVel
                 start.Margin = new Thickness(0, 8, 0, 0);
                 Button act = UiBuilder.Button("home-activate", "Активировать Dralavex", () => { Navigate("license"); Highlight("activation-key"); });
                 UiBuilder.Put(start, act, 0, 0);
-                UiBuilder.Put(start, UiBuilder.Text("Уже есть ключ или подарочный код?", 13, "Muted", false), 2, 0);
+                UiBuilder.Put(start, UiBuilder.Text("Уже есть ключ или подарочный код?", TypeScale.Hint, "Muted", false), 2, 0);
                 stack.Children.Add(start);
             }
             UiBuilder.Put(home, stack, 0, 0);
@@ -380,7 +380,7 @@ namespace SyvaVel
             // Actions go to the desktop only when effects run in demo or licensed mode and aren't
             // paused. Otherwise they run as in-window practice.
             bool outside = !Desk.quickPaused && (Desk.mode == "demo" || Desk.mode == "licensed");
-            UiBuilder.Put(home, SectionHead(SeasonCan[Preferences.SeasonIndex], null, UiBuilder.Line(outside ? "Всё происходит на рабочем столе" : "Пока эффекты на паузе, можно попробовать в окне", 13, "Muted", FontWeights.Normal)), 0, 4);
+            UiBuilder.Put(home, SectionHead(SeasonCan[Preferences.SeasonIndex], null, UiBuilder.Line(outside ? "Всё происходит на рабочем столе" : "Пока эффекты на паузе, можно попробовать в окне", TypeScale.Hint, "Muted", FontWeights.Normal)), 0, 4);
             Grid actions = UiBuilder.Cells(3, slim ? 12 : 16, 0, SeasonActions(outside));
             actions.RowDefinitions[0].Height = UiBuilder.Star(1);
             UiBuilder.Put(home, actions, 0, 6);
@@ -434,10 +434,10 @@ namespace SyvaVel
             row.Margin = new Thickness(12, 0, 16, 0);
             UiBuilder.Put(row, UiBuilder.Image(icon, compactHeight ? 48 : 60, compactHeight ? 48 : 60), 0, 0);
             var text = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(14, 0, 0, 0) };
-            TextBlock head = UiBuilder.Line(title, 15, "Ink", FontWeights.SemiBold);
+            TextBlock head = UiBuilder.Line(title, TypeScale.Body, "Ink", FontWeights.SemiBold);
             head.LineHeight = 20;
             text.Children.Add(head);
-            TextBlock sub = UiBuilder.Text(hint, 13, "Muted", false);
+            TextBlock sub = UiBuilder.Text(hint, TypeScale.Hint, "Muted", false);
             sub.LineHeight = 17;
             sub.Margin = new Thickness(0, 3, 0, 0);
             text.Children.Add(sub);
@@ -509,7 +509,7 @@ namespace SyvaVel
             var choice = UiBuilder.Tag(new RadioButton {
                 GroupName = "SeasonSelection", IsChecked = selected,
                 Style = (Style)Application.Current.FindResource("SeasonSegment"),
-                Content = UiBuilder.Line(caption, 15, selected ? "Ink" : "Muted", selected ? FontWeights.SemiBold : FontWeights.Medium)
+                Content = UiBuilder.Line(caption, TypeScale.Body, selected ? "Ink" : "Muted", selected ? FontWeights.SemiBold : FontWeights.Medium)
             }, id, caption);
             choice.Checked += delegate { SelectMode(automatic); };
             return choice;

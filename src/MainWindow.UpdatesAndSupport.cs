@@ -28,14 +28,14 @@ sealed partial class MainWindow : Window {
       var initial = name.Trim().Split(' ').Last();
       badge.Background = UiBuilder.Brush("Selection");
       badge.Child = new TextBlock { Text = StringInfo.GetNextTextElement(initial).ToUpperInvariant(),
-        FontFamily = TypeScale.Face, FontSize = 13, FontWeight = FontWeights.Bold,
+        FontFamily = TypeScale.Face, FontSize = TypeScale.Hint, FontWeight = FontWeights.Bold,
         Foreground = UiBuilder.Brush("Ink"), HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
     }
     UiBuilder.Put(row, badge, 0, 0);
     var labels = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
-    var title = UiBuilder.RawText(name, 15, "Ink", FontWeights.SemiBold); title.LineHeight = 20; labels.Children.Add(title);
+    var title = UiBuilder.RawText(name, TypeScale.Body, "Ink", FontWeights.SemiBold); title.LineHeight = 20; labels.Children.Add(title);
     if (!string.IsNullOrWhiteSpace(info.executable)) {
-      var executable = UiBuilder.RawText(info.executable, 13, "Muted", FontWeights.Normal);
+      var executable = UiBuilder.RawText(info.executable, TypeScale.Hint, "Muted", FontWeights.Normal);
       executable.Margin = new Thickness(0, 2, 0, 0); labels.Children.Add(executable);
     }
     UiBuilder.Put(row, labels, 1, 0);
@@ -79,7 +79,7 @@ sealed partial class MainWindow : Window {
     return result;
   }
   string UpdateChannelLabel() {
-    var label = Localizer.Choose("Версия ", "Version ") + "1.1.2";
+    var label = Localizer.Choose("Версия ", "Version ") + Entry.Version;
     if (Desk.services == null) return label;
     if (Desk.services.channel == "prelaunch") return label + Localizer.Choose(" · предварительный канал", " · preview channel");
     if (Desk.services.channel == "production") return label + Localizer.Choose(" · основной канал", " · release channel");
@@ -167,7 +167,7 @@ sealed partial class MainWindow : Window {
     DialogHead(content, Localizer.Choose("Написать в Dralavex", "Contact Dralavex"), Localizer.Choose("Обращение получит команда Dralavex. Ответим на указанную почту.", "Your message goes to the Dralavex team. We'll reply to the email below."));
     var fields = new StackPanel { Margin = new Thickness(0, 14, 0, 0) };
     var scroll = new ScrollViewer { Content = fields, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
-    Action<string, FrameworkElement> field = (name, editor) => { fields.Children.Add(UiBuilder.Text(name, 13, "Muted", false)); editor.Margin = new Thickness(0, 3, 0, 10); fields.Children.Add(editor); };
+    Action<string, FrameworkElement> field = (name, editor) => { fields.Children.Add(UiBuilder.Text(name, TypeScale.Hint, "Muted", false)); editor.Margin = new Thickness(0, 3, 0, 10); fields.Children.Add(editor); };
     bool sent = false;
     var kind = UiBuilder.Choice("support-kind", Localizer.Choose("Тип обращения", "Message type"), new[] { Localizer.Choose("Проблема", "Problem"), Localizer.Choose("Предложение", "Suggestion") }, draftKind, i => { draftKind = i; supportId = null; }, 210);
     field(Localizer.Choose("Тип обращения", "Message type"), kind);
@@ -180,12 +180,12 @@ sealed partial class MainWindow : Window {
     var consentLabel = Localizer.Choose("Согласен на обработку данных для ответа", "I agree to the processing of my details for a reply");
     var consent = UiBuilder.Tag(new CheckBox { Content = consentLabel, IsChecked = draftConsent, Foreground = UiBuilder.Brush("Ink") }, "support-consent", consentLabel);
     fields.Children.Add(consent);
-    fields.Children.Add(UiBuilder.Link("support-privacy", Localizer.Choose("О данных ↗", "Privacy ↗"), () => OpenWeb("legal/privacy." + Localizer.Code + ".html"), 15));
+    fields.Children.Add(UiBuilder.Link("support-privacy", Localizer.Choose("О данных ↗", "Privacy ↗"), () => OpenWeb("legal/privacy." + Localizer.Code + ".html"), TypeScale.Body));
     email.TextChanged += (sender, args) => { draftEmail = email.Text; supportId = null; };
     subject.TextChanged += (sender, args) => { draftSubject = subject.Text; supportId = null; };
     message.TextChanged += (sender, args) => { draftMessage = message.Text; supportId = null; };
     consent.Checked += (sender, args) => draftConsent = true; consent.Unchecked += (sender, args) => draftConsent = false;
-    var status = UiBuilder.Text("", 13, "Muted", false); status.Margin = new Thickness(0, 10, 0, 0); fields.Children.Add(status);
+    var status = UiBuilder.Text("", TypeScale.Hint, "Muted", false); status.Margin = new Thickness(0, 10, 0, 0); fields.Children.Add(status);
     var bottom = new WrapPanel { HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 14, 0, 0) };
     DockPanel.SetDock(bottom, Dock.Bottom); content.Children.Add(bottom); content.Children.Add(scroll);
     bool hasLocalError = false;

@@ -150,7 +150,7 @@ internal void HandleStartupLaunch(){
 internal System.Windows.Controls.Grid Shell{get;private set;}
 internal System.Windows.Forms.ContextMenuStrip TrayMenu{get;private set;}
 public MainWindow(Profile profile,bool windowsSession){
-Preferences=profile;desktopSession=windowsSession;Localizer.Set(Preferences.Language);Title="Dralavex";FontFamily=TypeScale.Face;FontSize=15;UseLayoutRounding=true;SnapsToDevicePixels=true;
+Preferences=profile;desktopSession=windowsSession;Localizer.Set(Preferences.Language);Title="Dralavex";FontFamily=TypeScale.Face;FontSize=TypeScale.Body;UseLayoutRounding=true;SnapsToDevicePixels=true;
 TextOptions.SetTextFormattingMode(this,TextFormattingMode.Ideal);
 // Initial size fits the work area with a margin, clamped to 460..1120 wide and 390..760 high; for
 // example a 1366x728 work area gives 1120x712.
@@ -224,7 +224,7 @@ internal void Render(bool resetScroll,string newFocus=null){
  // is rebuilt, so they never drive controls that are no longer shown.
  StopPractice();buildupTimer.Stop();if(scene!=null){scene.Stop();scene=null;}
  Shell=new Grid{Background=UiBuilder.Brush("Base"),UseLayoutRounding=true,SnapsToDevicePixels=true};
- TextElement.SetFontFamily(Shell,TypeScale.Face);TextElement.SetFontSize(Shell,15);
+ TextElement.SetFontFamily(Shell,TypeScale.Face);TextElement.SetFontSize(Shell,TypeScale.Body);
  TextElement.SetForeground(Shell,UiBuilder.Brush("Ink"));
  Shell.RowDefinitions.Add(new RowDefinition{Height=GridLength.Auto});
  Shell.RowDefinitions.Add(new RowDefinition{Height=UiBuilder.Star(1)});Content=Shell;
@@ -244,7 +244,7 @@ internal void Render(bool resetScroll,string newFocus=null){
   else if(Page=="guide")Guide();
   else License();
  }
- message=UiBuilder.Tag(UiBuilder.Text("",13,"Ink",false),"status","Состояние");
+ message=UiBuilder.Tag(UiBuilder.Text("",TypeScale.Hint,"Ink",false),"status","Состояние");
  toast=new Border{Child=message,Background=UiBuilder.Brush("Surface"),
   BorderBrush=UiBuilder.Brush("Line"),BorderThickness=new Thickness(1),
   CornerRadius=new CornerRadius(10),Padding=new Thickness(14,9,14,10),
@@ -287,7 +287,7 @@ void SeasonNavigation(){
  StackPanel brand=new StackPanel{Orientation=Orientation.Horizontal,VerticalAlignment=VerticalAlignment.Center,
   Margin=new Thickness(0,0,slim?14:28,0)};
  brand.Children.Add(UiBuilder.Image("logo",30,30));
- if(!slim){TextBlock word=UiBuilder.Line("Dralavex",18,"Ink",FontWeights.Bold);word.Margin=new Thickness(10,0,0,0);brand.Children.Add(word);}
+ if(!slim){TextBlock word=UiBuilder.Line("Dralavex",TypeScale.Section,"Ink",FontWeights.Bold);word.Margin=new Thickness(10,0,0,0);brand.Children.Add(word);}
  UiBuilder.Put(global,brand,0,0);
  StackPanel primary=new StackPanel{Orientation=Orientation.Horizontal,VerticalAlignment=VerticalAlignment.Center};
  primary.Children.Add(Nav("home","Сезоны",false));

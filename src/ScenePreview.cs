@@ -87,7 +87,7 @@ namespace SyvaVel
                 Visibility = Visibility.Collapsed
             }, "practice-snow-target", "");
             cues.Children.Add(targetRing);
-            snowHint = UiBuilder.Tag(UiBuilder.Text("", 15, "Ink", false), "practice-snow-hint", "");
+            snowHint = UiBuilder.Tag(UiBuilder.Text("", TypeScale.Body, "Ink", false), "practice-snow-hint", "");
             snowHint.TextAlignment = TextAlignment.Center;
             Border bubble = UiBuilder.Box(snowHint, 10, true, "Surface");
             bubble.Padding = new Thickness(10, 5, 10, 5);
@@ -241,13 +241,13 @@ namespace SyvaVel
                 {
                     // The drift uses 64 depth columns, indexes 0 to 63, over 63 intervals. With w
                     // = 630, columns sit 10 px apart.
-                    double step = w / 63.0;
+                    double step = w / (SnowPlay.Columns - 1.0);
                     double prevY = h - game.Depth(0);
                     // The figure starts and closes one pixel below the bottom edge, so no hairline
                     // gap appears under the fill.
                     g.BeginFigure(new Point(0, h + 1), true, true);
                     g.LineTo(new Point(0, prevY), true, false);
-                    for (int col = 1; col < 64; col++)
+                    for (int col = 1; col < SnowPlay.Columns; col++)
                     {
                         double y = h - game.Depth(col);
                         // Each column's point is the control point, and the curve ends midway to
@@ -334,7 +334,7 @@ namespace SyvaVel
                 {
                     if (ball.Hero != null && !profile.HeroEnabled(ball.Hero)) continue;
                     // Balls sit a quarter of the drift depth deep, measured at their column.
-                    double baseline = h - game.Depth((int)(ball.X * 63)) * .75;
+                    double baseline = h - game.Depth((int)(ball.X * (SnowPlay.Columns - 1))) * .75;
                     double bodyMaximum = landscape ? Math.Min(112, Math.Max(78, h * .21)) : 70;
                     // Small balls are 35 px, bodies use the full maximum, and heads 1.34 times it.
                     // The result is capped so the sprite fits below topEdge.
@@ -386,7 +386,7 @@ namespace SyvaVel
         {
             if (p.X < 0 || p.X > ActualWidth || p.Y > ActualHeight) return false;
             // Maps X into the same 0 to 63 column range used when drawing the drift.
-            double depth = game.Depth((int)(p.X / Math.Max(1, ActualWidth) * 63));
+            double depth = game.Depth((int)(p.X / Math.Max(1, ActualWidth) * (SnowPlay.Columns - 1)));
             // A 9 px band above the surface still counts as snow, so thin drifts stay grabbable.
             return depth > .1 && p.Y >= ActualHeight - depth - 9;
         }

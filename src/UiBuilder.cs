@@ -128,7 +128,7 @@ namespace SyvaVel
             return item;
         }
 
-        public static TextBlock Text(string value, double size = 15, string color = "Ink", bool bold = false)
+        public static TextBlock Text(string value, double size = TypeScale.Body, string color = "Ink", bool bold = false)
         {
             return Text(value, size, color, bold ? FontWeights.SemiBold : FontWeights.Normal);
         }
@@ -145,7 +145,7 @@ namespace SyvaVel
                 VerticalAlignment = VerticalAlignment.Center };
             // Line height steps by size. For example, 16 gives 22, 20 gives 24 and 12 gives 18.
             // BlockLineHeight below makes it exact.
-            block.LineHeight = size >= 28 ? 36 : size >= 18 ? 24 : size >= 15 ? 22 : 18;
+            block.LineHeight = size >= TypeScale.Page ? 36 : size >= TypeScale.Section ? 24 : size >= TypeScale.Body ? 22 : 18;
             block.LineStackingStrategy = LineStackingStrategy.BlockLineHeight;
             return block;
         }
@@ -228,7 +228,7 @@ namespace SyvaVel
             return button;
         }
 
-        public static Button Link(string id, string text, Action action, double size = 15, string label = null)
+        public static Button Link(string id, string text, Action action, double size = TypeScale.Body, string label = null)
         {
             TextBlock caption = Line(text, size, "Accent", FontWeights.SemiBold);
             Button link = Bare(id, caption, action, label == null ? text : label);
@@ -238,7 +238,7 @@ namespace SyvaVel
             return link;
         }
 
-        public static StackPanel IconCaption(string glyph, string text, double size = 15,
+        public static StackPanel IconCaption(string glyph, string text, double size = TypeScale.Body,
                                             bool fill = true, double glyphSize = 14, string color = "Ink")
         {
             StackPanel row = new StackPanel { Orientation = Orientation.Horizontal };
@@ -254,7 +254,7 @@ namespace SyvaVel
         {
             b.MinHeight = 32;
             b.Height = 32;
-            b.FontSize = 13;
+            b.FontSize = TypeScale.Hint;
             b.Padding = new Thickness(12, 0, 12, 0);
             return b;
         }
@@ -319,12 +319,12 @@ namespace SyvaVel
             return g;
         }
 
-        public static StackPanel Label(string title, string hint = null, double size = 15, double hintSize = 13)
+        public static StackPanel Label(string title, string hint = null, double size = TypeScale.Body, double hintSize = TypeScale.Hint)
         {
             StackPanel col = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             TextBlock name = Text(title, size, "Ink", true);
             // Replaces the line height that Text set, to tighten titles.
-            name.LineHeight = size >= 18 ? 24 : 20;
+            name.LineHeight = size >= TypeScale.Section ? 24 : 20;
             col.Children.Add(name);
             if (!String.IsNullOrWhiteSpace(hint))
             {
@@ -344,7 +344,7 @@ namespace SyvaVel
 
         public static Border Pill(string text, bool ok = false)
         {
-            TextBlock caption = Line(text, 13, ok ? "Accent" : "Muted", FontWeights.SemiBold);
+            TextBlock caption = Line(text, TypeScale.Hint, ok ? "Accent" : "Muted", FontWeights.SemiBold);
             caption.LineHeight = 18;
             return new Border { Child = caption, Height = 22, Padding = new Thickness(8, 0, 8, 0),
                 CornerRadius = new CornerRadius(6), VerticalAlignment = VerticalAlignment.Center,
@@ -370,9 +370,9 @@ namespace SyvaVel
         {
             Grid content = Columns(Star(1), GridLength.Auto);
             // The selected index must be within the choices array, or this throws.
-            TextBlock caption = Line(choices[selected], 15, "Ink", FontWeights.Medium);
+            TextBlock caption = Line(choices[selected], TypeScale.Body, "Ink", FontWeights.Medium);
             Put(content, caption, 0, 0);
-            FrameworkElement chevron = Glyph("M6 9l6 6l6 -6", 14, "Muted", 2.5, false);
+            FrameworkElement chevron = Glyph(Glyphs.ChevronDown, 14, "Muted", 2.5, false);
             chevron.Margin = new Thickness(12, 0, 0, 0);
             Put(content, chevron, 1, 0);
             Button button = Tag(new Button { Content = content, Style = Style("Action"),
