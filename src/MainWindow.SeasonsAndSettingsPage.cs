@@ -146,9 +146,9 @@ namespace SyvaVel {
       var shown = new StackPanel { Orientation = Orientation.Horizontal };
       shown.Children.Add(UiBuilder.Line(slim ? "Праздник" : Localizer.Translate("Праздник · ") + Localizer.Translate(state), TypeScale.Hint,
         (Preferences.Festive || !slim) ? "Ink" : "Muted", FontWeights.SemiBold));
-      var chev = UiBuilder.Glyph(Glyphs.ChevronDown, 12, "Ink", 2.5);
-      chev.Margin = new Thickness(6, 0, 0, 0);
-      shown.Children.Add(chev);
+      var chevron = UiBuilder.Glyph(Glyphs.ChevronDown, 12, "Ink", 2.5);
+      chevron.Margin = new Thickness(6, 0, 0, 0);
+      shown.Children.Add(chevron);
       pick.Content = shown;
       pick.ToolTip = HolidayStatus;
       // Включённый праздник — поле в цвет выбора, как у переключателя сезонов.

@@ -46,12 +46,12 @@ namespace SyvaVel
 			windows = new Canvas();
 			weather = new SceneWeather();
 			profile = p;
-			base.Height = compact ? 190 : 260;
-			base.Background = new ImageBrush(ArtCatalog.Get("scene-wallpaper"))
+			Height = compact ? 190 : 260;
+			Background = new ImageBrush(ArtCatalog.Get("scene-wallpaper"))
 			{
 				Stretch = Stretch.UniformToFill
 			};
-			base.Children.Add(new Viewbox
+			Children.Add(new Viewbox
 			{
 				Child = canvas,
 				Stretch = Stretch.Fill
@@ -86,14 +86,14 @@ namespace SyvaVel
 			canvas.Children.Add(caption);
 			Canvas.SetLeft(caption, 16.0);
 			Canvas.SetTop(caption, 12.0);
-			base.SizeChanged += delegate
+			SizeChanged += delegate
 			{
-				if (!(base.ActualWidth <= 0.0) && !(base.ActualHeight <= 0.0))
+				if (!(ActualWidth <= 0.0) && !(ActualHeight <= 0.0))
 				{
 					// Keeps the scene's logical height at 305 and widens it to match the panel's
 					// aspect, so the Viewbox fills without distortion; e.g. a 600x190 panel gives
 					// 600*305/190 ≈ 963 logical units wide.
-					canvas.Width = base.ActualWidth * canvas.Height / base.ActualHeight;
+					canvas.Width = ActualWidth * canvas.Height / ActualHeight;
 					// The window layer stays 820 wide and is centred in the widened scene; the
 					// same offset is applied to the window rectangles in SetRules.
 					Canvas.SetLeft(windows, (canvas.Width - 820.0) * 0.5);
@@ -104,13 +104,13 @@ namespace SyvaVel
 						// created with.
 						floor.Width = canvas.Width + 14.0;
 					}
-					base.Clip = new RectangleGeometry(new Rect(base.RenderSize), 10.0, 10.0);
+					Clip = new RectangleGeometry(new Rect(RenderSize), 10.0, 10.0);
 					// The weather clip geometry depends on canvas.Width, so it must be rebuilt
 					// after every width change, reusing the last requested frame visibility.
 					SetRules(showExplorer, showChrome);
 				}
 			};
-			base.Loaded += delegate
+			Loaded += delegate
 			{
 				host = System.Windows.Window.GetWindow(this);
 				if (host != null)
@@ -134,13 +134,13 @@ namespace SyvaVel
 				// the user acts.
 				RefreshAnimation(this, EventArgs.Empty);
 			};
-			base.IsVisibleChanged += delegate
+			IsVisibleChanged += delegate
 			{
 				RefreshAnimation(this, EventArgs.Empty);
 			};
 			// Detaches from the host window and scroller so they hold no reference to this panel
 			// after it leaves the tree, and stops the weather.
-			base.Unloaded += delegate
+			Unloaded += delegate
 			{
 				if (host != null)
 				{
@@ -170,7 +170,7 @@ namespace SyvaVel
 			// viewport height skips this check and leaves the earlier result.
 			if (animate && scroller != null && scroller.IsAncestorOf(this) && scroller.ViewportHeight > 0.0)
 			{
-				Rect rect = base.TransformToAncestor(scroller).TransformBounds(new Rect(base.RenderSize));
+				Rect rect = TransformToAncestor(scroller).TransformBounds(new Rect(RenderSize));
 				animate = rect.Bottom > 0.0 && rect.Top < scroller.ViewportHeight;
 			}
 			weather.Configure(profile, false, animate);
